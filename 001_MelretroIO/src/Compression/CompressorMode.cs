@@ -1,0 +1,8 @@
+namespace Melretro.IO.Compression
+{
+   public enum CompressorMode
+   {
+      Compress = 0,
+      Decompress = 1
+   }
+}

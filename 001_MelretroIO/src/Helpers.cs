@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Melretro.IO.File;
+using Melretro.IO.TSM;
+
+namespace Melretro.IO 
+{
+    public static class Helpers 
+    {
+        public static Melretro.SQLsafe.Shared.Service.Backup.CompressionLevel ConvertCompressionLevel(CompressionLevel compressionLevel)
+        {
+            switch (compressionLevel)
+            {
+                case CompressionLevel.NoCompression:
+                    return Melretro.SQLsafe.Shared.Service.Backup.CompressionLevel.NoCompression;
+                case CompressionLevel.NRV:
+                    return Melretro.SQLsafe.Shared.Service.Backup.CompressionLevel.NRV;
+                case CompressionLevel.SQLsafeInternal_8_2:
+                case CompressionLevel.SQLsafeInternal_8_2_Obsolete:
+                    return Melretro.SQLsafe.Shared.Service.Backup.CompressionLevel.SQLsafeInternal_8_2;
+                case CompressionLevel.SQLsafeInternal_8_12:
+                    return Melretro.SQLsafe.Shared.Service.Backup.CompressionLevel.SQLsafeInternal_8_12;
+                case CompressionLevel.SQLsafeInternal_13_3:
+                    return Melretro.SQLsafe.Shared.Service.Backup.CompressionLevel.SQLsafeInternal_13_3;
+                default:
+                    throw new NotSupportedException();
+            }
+        }
+
+        public static Melretro.SQLsafe.Shared.Service.Backup.EncryptionType ConvertEncryptionType(EncryptionType encryptionType)
+        {
+            switch (encryptionType)
+            {
+                case EncryptionType.None:
+                    return Melretro.SQLsafe.Shared.Service.Backup.EncryptionType.None;
+                case EncryptionType.AES_128_CAPI:
+                    return Melretro.SQLsafe.Shared.Service.Backup.EncryptionType.AES_128_CAPI;
+                case EncryptionType.AES_256_CAPI:
+                    return Melretro.SQLsafe.Shared.Service.Backup.EncryptionType.AES_256_CAPI;
+                case EncryptionType.DES_56_CAPI:
+                    return Melretro.SQLsafe.Shared.Service.Backup.EncryptionType.DES_56_CAPI;
+                case EncryptionType.RC2_40_CAPI:
+                    return Melretro.SQLsafe.Shared.Service.Backup.EncryptionType.RC2_40_CAPI;
+                case EncryptionType.TripleDES_CAPI:
+                    return Melretro.SQLsafe.Shared.Service.Backup.EncryptionType.TripleDES_CAPI;
+                default:
+                    throw new NotSupportedException();
+            }
+        }
+
+        public static List<string> GetSubdirectories(string directoryPath)
+        {
+            List<string> subdirectories = new List<string>();
+
+            DirectoryInfo di = new DirectoryInfo(directoryPath);
+            DirectoryInfo[] directoryInfoArray = di.GetDirectories();
+
+            foreach (DirectoryInfo directoryInfo in directoryInfoArray)
+                subdirectories.Add(directoryInfo.Name);
+
+            return subdirectories;
+        }
+
+        public static List<string> GetSubdirectories(StorageSession storageSession, string directoryPath) {
+            return storageSession.GetSubdirectories(directoryPath);
+        }
+
+        public static List<string> GetFilesInDirectory(string directoryPath)
+        {
+            List<string> filesInDirectoryList = new List<string>();
+
+            DirectoryInfo di = new DirectoryInfo(directoryPath);
+            FileInfo[] znaRestoreFileInfoArray = di.GetFiles();
+
+            foreach (FileInfo znaRestoreFileInfo in znaRestoreFileInfoArray)
+            {
+                if (!(znaRestoreFileInfo.Exists))
+                {
+                    continue;
+                }
+                filesInDirectoryList.Add(znaRestoreFileInfo.Name);
+            }
+
+            return filesInDirectoryList;
+        }
+
+        public static List<string> GetFilesInDirectory(StorageSession storageSession, string directoryPath) {
+            return storageSession.GetFilesInDirectory(directoryPath);
+        }
+
+        /// <summary>
+        /// PERF 32325 Simple file copy with minimal memory usage for source files that are not compressed or encrypted.
+        /// </summary>
+        /// <param name="storageSession">The TSM session.</param>
+        /// <param name="sourceFullPath">The source files path.</param>
+        /// <param name="destinationFullPath">The destination path.</param>
+        /// <param name="fileCopierBufferSize">Size of the file copier buffer.</param>
+        /// <exception cref="System.NotSupportedException">Storage type not supported.</exception>
+        public static void SimpleFileCopyBackup(StorageSession storageSession, string sourceFullPath, string destinationFullPath, int fileCopierBufferSize)
+        {
+            if (storageSession.StorageType == StorageDevice.Disk)
+            {
+                FileInfo zaFileInfo = new FileInfo(sourceFullPath);
+                zaFileInfo.CopyTo(destinationFullPath);
+            }
+            else if (storageSession.StorageType == StorageDevice.TSM)
+            {
+                using (FileStream fileStream = new FileStream(sourceFullPath, FileMode.Open, FileAccess.Read, FileShare.None))
+                using (TsmWriteStream writeStream = new TsmWriteStream((TsmSession)storageSession, destinationFullPath, 0, false))
+                {
+                    byte[] buffer = new byte[fileCopierBufferSize];
+                    int bytesRead;
+                    do
+                    {
+                        bytesRead = fileStream.Read(buffer, 0, fileCopierBufferSize);
+                        writeStream.Write(buffer, 0, bytesRead);
+
+                    } while (bytesRead >= fileCopierBufferSize);
+                }
+            }
+            else
+                throw new NotSupportedException();
+        }
+
+        public static void SimpleFileCopyRestore(StorageSession storageSession, string sourceFullPath, string destinationFullPath, int fileCopierBufferSize)
+        {
+            storageSession.SimpleFileCopy(sourceFullPath, destinationFullPath, fileCopierBufferSize);
+        }
+    }
+}

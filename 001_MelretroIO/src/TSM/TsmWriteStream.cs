@@ -1,0 +1,147 @@
+using System;
+using System.IO; 
+using Melretro.SQLsafe.Shared;
+
+namespace Melretro.IO.TSM
+{
+    /// <summary>
+    /// TsmBaseStream implementations that represent streams within TSM archives 
+    /// </summary>
+    public sealed class TsmWriteStream : TsmBaseStream
+    {
+        #region Constructors
+
+        public TsmWriteStream(TsmSession tsmSession, string destinationFileFullPath, long fileLengthEstimate, bool isCompressed)
+            : this(tsmSession, Path.GetDirectoryName(destinationFileFullPath), Path.GetFileName(destinationFileFullPath), fileLengthEstimate, isCompressed)
+        {
+        }
+
+        /// <summary>
+        /// The transaction has to begin before SendObject. Dispose ends the object and then
+        /// commits.
+        /// </summary>
+        public TsmWriteStream(TsmSession tsmSession, string destinationDirectory, string destinationFilename, long fileLengthEstimate, bool isCompressed)
+            : base(tsmSession)
+        {
+            NativeWrappers.BeginTransaction(tsmSession.TsmSessionHandle);
+
+            // The trailing 1 is passed through to CreateObjectName as it stands.
+            ObjectName objectName = NativeUtilities.CreateObjectName(tsmSession.TsmSessionHandle, destinationDirectory, destinationFilename,1);//1 == bkup file type otherwise
+            ObjectAttributes objectAttributes = NativeUtilities.CreateObjectAttributes(tsmSession.TsmConfigOptions, Path.Combine(destinationDirectory, destinationFilename), fileLengthEstimate, isCompressed);
+
+            // Opens the backup object; later Write calls stream into it until Dispose.
+            NativeWrappers.SendObject(tsmSession.TsmSessionHandle, SendType.Backup, IntPtr.Zero, ref objectName, ref objectAttributes, IntPtr.Zero);
+        }
+
+        #endregion
+
+        #region Public Methods and Properties
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Sends the buffer from index 0 and ignores offset. count is sent as both the raw and the
+        /// compressed length.
+        /// </summary>
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            int localCount = count;
+
+            // Pinned only for the length of the synchronous SendData call.
+            using (PinnedMemorySegment pin = new PinnedMemorySegment(buffer))
+            {
+                DataBlk dataBlock = new DataBlk();
+                dataBlock.stVersion = 2;
+                dataBlock.bufferLen = (uint)localCount;
+                dataBlock.bufferPtr = ((MemorySegment)pin).Ptr;
+                dataBlock.numBytes = (uint)localCount;
+                dataBlock.numBytesCompressed = (uint)localCount;
+
+                NativeWrappers.SendData(TsmSession.TsmSessionHandle, ref dataBlock);
+                bytesWritten += localCount;
+            }
+        }
+
+        public override bool CanSeek
+        {
+            get
+            {
+                //Note: we do not actually SUPPORT seeking.  But we cannot return FALSE or else SQL will attempt to
+                //do its own seeking, so we return this as TRUE.
+                return true;
+            }
+        }
+
+        public override bool CanWrite
+        {
+            get { return true; }
+        }
+
+        public override long Length
+        {
+            get { return bytesWritten; }
+        }
+
+        /// <summary>
+        /// Empty: every Write has already been sent.
+        /// </summary>
+        public override void Flush()
+        {
+        }
+
+        public override long Position
+        {
+            get { return bytesWritten; }
+        }
+
+        #endregion
+
+        protected override void Dispose (bool disposing)
+        {
+            try
+            {
+                if (!disposed)
+                {
+                    if (disposing)
+                    {
+                        // dispose managed resources
+                        try
+                        {
+                            try
+                            {
+                                // EndTransaction with Commit runs even if EndSendObject fails.
+                                // Both errors are only logged.
+                                NativeWrappers.EndSendObject(TsmSession.TsmSessionHandle);
+                            }
+                            finally
+                            {
+                                NativeWrappers.EndTransaction(TsmSession.TsmSessionHandle, TsmOperation.Commit);
+                            }
+                        }
+                        catch (Exception mcloseException)
+                        {
+                            Console.WriteLine(string.Format("Could not close TsmWriteStream because of: " + mcloseException.Message));
+                        }
+                    }
+
+                    disposed = true;
+                }
+            }
+            finally
+            {
+                base.Dispose(disposing);
+            }
+        }
+
+        #region Private Data Members
+
+        private long bytesWritten; //only for writes!
+
+        private bool disposed = false;
+
+        #endregion
+    }
+}
