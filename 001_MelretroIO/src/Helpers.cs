@@ -127,5 +127,70 @@ namespace Melretro.IO
         {
             storageSession.SimpleFileCopy(sourceFullPath, destinationFullPath, fileCopierBufferSize);
         }
+
+        public static void DeleteFile(StorageSession storageSession, string fileFullPath)
+        {
+            storageSession.DeleteFile(fileFullPath);
+        }
+
+        /// <summary>
+        /// The facts of the session's node and server.
+        /// </summary>
+        public static Dictionary<string, string> GetSessionInformation(TsmSession tsmSession)
+        {
+            TsmSessionHandle sessionHandle = tsmSession.TsmSessionHandle;
+            TsmSessionInfo info = sessionHandle.Info;
+            return new Dictionary<string, string>
+            {
+                { "ClientNode", sessionHandle.ClientNode },
+                { "Owner", info.owner },
+                { "NodeType", info.nodeType },
+                { "ServerName", info.adsmServerName },
+                { "ServerType", info.serverType },
+                { "ServerHost", sessionHandle.TcpServerAddress },
+                { "ServerPort", sessionHandle.TcpPort.ToString() },
+                { "ServerVersion", string.Format("{0}.{1}.{2}.{3}", info.serverVer, info.serverRel, info.serverLev, info.serverSubLev) },
+                { "DomainName", info.domainName },
+                { "PolicySetName", info.policySetName },
+                { "DefaultManagementClass", info.dfltMCName },
+                { "ArchiveRetentionProtection", (info.archiveRetentionProtection != 0).ToString() }
+            };
+        }
+
+        /// <summary>
+        /// The id of the newest archive object stored under the path; zero when there is none.
+        /// </summary>
+        public static void GetArchiveObjectId(TsmSession tsmSession, string fileFullPath, out Struct64 objectId)
+        {
+            List<QryRespArchiveData> archives = TsmHelper.GetArchiveObjects(tsmSession, fileFullPath);
+            objectId = archives.Count > 0 ? archives[archives.Count - 1].objId : new Struct64();
+        }
+
+        /// <summary>
+        /// Deletes every archive object stored under the path, in one transaction; false when there is none.
+        /// </summary>
+        public static bool DeleteArchiveFile(TsmSession tsmSession, string fileFullPath)
+        {
+            List<QryRespArchiveData> archives = TsmHelper.GetArchiveObjects(tsmSession, fileFullPath);
+            if (archives.Count == 0)
+                return false;
+
+            NativeWrappers.BeginTransaction(tsmSession.TsmSessionHandle);
+            try
+            {
+                foreach (QryRespArchiveData archive in archives)
+                {
+                    TsmDeleteInfo deleteInfo = new TsmDeleteInfo();
+                    deleteInfo.archiveInfo = new TsmDelArchive { stVersion = NativeMethods.DelArchiveVersion, objectId = archive.objId };
+                    NativeWrappers.DeleteObject(tsmSession.TsmSessionHandle, TsmDeleteType.Archive, deleteInfo);
+                }
+            }
+            finally
+            {
+                // As for backups, the transaction ends with a commit vote even when a delete throws.
+                NativeWrappers.EndTransaction(tsmSession.TsmSessionHandle, NativeMethods.TsmVoteCommit);
+            }
+            return true;
+        }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Melretro.IO.Cloud;
 using Melretro.IO.TSM;
 
 namespace Melretro.IO
@@ -27,9 +26,7 @@ namespace Melretro.IO
             return new[]
             {
                 typeof(DiskStorageOptions),
-                typeof(TsmStorageOptions),
-                typeof(AzureStorageOptions),
-                typeof(AmazonStorageOptions)
+                typeof(TsmStorageOptions)
             };
         }
 

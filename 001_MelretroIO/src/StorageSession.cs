@@ -54,12 +54,6 @@ namespace Melretro.IO
             File.Helpers.DeleteFile(fileFullPath);
         }
 
-        public virtual CopyEngineBase CreateCopyEngine(string rootFolder, Melretro.IO.Compression.CompressorMode compressorMode, CompressionLevel compressionLevel, int numCompressorThreads, EncryptionType encryptionType, string encryptionKey, int fileCopierBufferSize, bool fileOpenNoBuffering, bool waitForDestinationFileClose)
-        {
-            return new FileCopier(compressorMode, compressionLevel, numCompressorThreads, encryptionType, encryptionKey,
-                fileOpenNoBuffering, fileCopierBufferSize, waitForDestinationFileClose);
-        }
-
         public virtual Stream ConstructReadStream(IBackupSetInfo backupSetInfo, string fileName) {
             return new FileStream(File.Helpers.CreateFileHandle(Path.Combine(backupSetInfo.BackupSetDirectory, fileName), true, false, false, false, false), FileAccess.Read);
         }
@@ -142,16 +136,23 @@ namespace Melretro.IO
                             return new TSM.TsmSession(tsmOptions, false);
                         }
                     }
-                case StorageDevice.Azure:
-                case StorageDevice.Amazon:
-                {
-                    return new Cloud.CloudSession(storageOptions);
-                }
                 default:
                 {
                     throw new NotSupportedException();
                 }
             }
+        }
+
+        /// <summary>
+        /// Opens a TSM session for a client of the service: the login is the node and the TSM user, with
+        /// its password.
+        /// </summary>
+        public static TSM.TsmSession InitializeClientSession(string login, string password, bool persistentTsmSession)
+        {
+            TSM.TsmStorageOptions tsmOptions = new TSM.TsmStorageOptions(login);
+            tsmOptions.TsmAdminUser = login;
+            tsmOptions.TsmAdminPassword = password;
+            return (TSM.TsmSession)InitializeStorageSession(tsmOptions, persistentTsmSession);
         }
 
     }

@@ -211,6 +211,9 @@ namespace Melretro.IO.TSM
         [DllImport("tsmapi64.dll", EntryPoint = "tsmEndQuery", ExactSpelling = true, SetLastError=true)]
         internal static extern short TsmEndQuery(uint tsmHandle);
 
+        [DllImport("tsmapi64.dll", EntryPoint = "tsmRetentionEvent", ExactSpelling = true, SetLastError = true)]
+        internal static extern short TsmRetentionEvent(ref tsmRetentionEventIn_t tsmRetentionEventInP, ref tsmRetentionEventOut_t tsmRetentionEventOutP);
+
         private NativeMethods()
         {
         }

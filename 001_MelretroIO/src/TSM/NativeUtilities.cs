@@ -292,7 +292,7 @@ namespace Melretro.IO.TSM
                                                sizeEstimate = new Struct64 { lo = lo, hi = hi },
                                                objCompressed = isCompressed ? 1 : 0,
                                                objInfoLength = 0,
-                                               objInfo = IntPtr.Zero,
+                                               objInfo = null,
                                                mcNameP = (tsmConfigOptions[TSMOption.ManagementClass] == null) ? "" : tsmConfigOptions[TSMOption.ManagementClass] as string
                                            };
 

@@ -578,6 +578,20 @@ namespace Melretro.IO.TSM
         #endregion
 
         /// <summary>
+        /// A wrapper over tsmRetentionEvent: puts a hold on archive objects, or releases it, on the
+        /// session that eventIn names.
+        /// </summary>
+        internal static void RetentionEvent(ref tsmRetentionEventIn_t eventIn, ref tsmRetentionEventOut_t eventOut)
+        {
+            var tsmReturnCode = NativeMethods.TsmRetentionEvent(ref eventIn, ref eventOut);
+            if (tsmReturnCode != 0)
+            {
+                var errorMessage = NativeUtilities.GetErrorMessageNoKill(tsmReturnCode, eventIn.tsmHandle);
+                throw new TsmRetentionException(errorMessage);
+            }
+        }
+
+        /// <summary>
         /// Terminates an open session with TSM. Call this function only after you call TsmInit to open the session. Once you
         /// close the session, the session handle is no longer valid. This function must be called after all transactions and
         /// functions have completed execution.

@@ -139,7 +139,8 @@ namespace Melretro.IO.TSM
 
             try
             {
-                response = PerformQuery(tsmSessionHandle, QueryType.Backup, queryDataPointer);
+                response = PerformQuery<QryRespBackupData>(tsmSessionHandle, QueryType.Backup, queryDataPointer)
+                    .ConvertAll(item => new QueryResponseBackupData(item.objName, item.copyGroup, item.objId, item.objState, item.insDate));
             }
             finally
             {
@@ -149,11 +150,37 @@ namespace Melretro.IO.TSM
 
             return response;
         }
+
+        /// <summary>
+        /// Query the archive objects whose high and low names match, oldest first
+        /// </summary>
+        internal static List<QryRespArchiveData> GetArchiveMetadata(TsmSessionHandle tsmSessionHandle, string highlevel, string lowlevel)
+        {
+            var objName = new ObjectNameTSM { fs = TSMConstants.FilespaceName, hl = highlevel, ll = lowlevel, objType = (byte)TsmObjectType.File };
+            var queryArchiveData = new QueryArchiveData { stVersion = 1 };
+
+            IntPtr objPointer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ObjectNameTSM)));
+            Marshal.StructureToPtr(objName, objPointer, false);
+            queryArchiveData.objName = objPointer;
+
+            var queryDataPointer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(QueryArchiveData)));
+            Marshal.StructureToPtr(queryArchiveData, queryDataPointer, false);
+
+            try
+            {
+                return PerformQuery<QryRespArchiveData>(tsmSessionHandle, QueryType.Archive, queryDataPointer);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(objPointer);
+                Marshal.FreeHGlobal(queryDataPointer);
+            }
+        }
         
-        private static List<QueryResponseBackupData> PerformQuery(TsmSessionHandle tsmSessionHandle, QueryType queryType,
+        private static List<T> PerformQuery<T>(TsmSessionHandle tsmSessionHandle, QueryType queryType,
             IntPtr queryBuffer)
         {
-            var response = new List<QueryResponseBackupData>();
+            var response = new List<T>();
 
             object queryResponseDataObject = GetQueryResponseDataObject(queryType);
             Type queryResponseDataType = GetQueryResponseDataType(queryType);
@@ -183,11 +210,8 @@ namespace Melretro.IO.TSM
                         continue;
                     }
 
-                    // The result is always cast to QryRespBackupData, so only the Backup query
-                    // type works in this path even though Filespace is mapped.
-                    var item = (QryRespBackupData)Marshal.PtrToStructure(ptrQueryResponseBuffer, queryResponseDataType);
-                    response.Add(new QueryResponseBackupData(item.objName, item.copyGroup, item.objId, item.objState,
-                        item.insDate));
+                    // T must be the response type mapped to the query type below.
+                    response.Add((T)Marshal.PtrToStructure(ptrQueryResponseBuffer, queryResponseDataType));
                 }
             }
             finally
@@ -206,6 +230,8 @@ namespace Melretro.IO.TSM
             {
                 case QueryType.Backup:
                     return new QryRespBackupData { stVersion = 5 };
+                case QueryType.Archive:
+                    return new QryRespArchiveData { stVersion = 3 };
                 case QueryType.Filespace:
                     return new QueryResponseFilespaceData { stVersion = 4 };
                 // Any other query type returns null, and Marshal.SizeOf then throws in
@@ -221,6 +247,8 @@ namespace Melretro.IO.TSM
             {
                 case QueryType.Backup:
                     return typeof(QryRespBackupData);
+                case QueryType.Archive:
+                    return typeof(QryRespArchiveData);
                 case QueryType.Filespace:
                     return typeof(QueryResponseFilespaceData);
                 default:

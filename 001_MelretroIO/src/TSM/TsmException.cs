@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using TSMApiWrap;
 
 namespace Melretro.IO.TSM
 {

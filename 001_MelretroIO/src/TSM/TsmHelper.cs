@@ -93,6 +93,23 @@ namespace Melretro.IO.TSM
             return directories.Count > 0;
         }
 
+        public static bool ArchiveObjectExits(TsmSession tsmSession, string fileFullPath)
+        {
+            return GetArchiveObjects(tsmSession, fileFullPath).Count > 0;
+        }
+
+        /// <summary>
+        /// The archive objects stored under the path, oldest first.
+        /// </summary>
+        internal static List<QryRespArchiveData> GetArchiveObjects(TsmSession tsmSession, string fileFullPath)
+        {
+            string parentDirectory, fileName;
+
+            SplitFullPath(fileFullPath, out parentDirectory, out fileName);
+
+            return QueryTsm.GetArchiveMetadata(tsmSession.TsmSessionHandle, parentDirectory, fileName);
+        }
+
         public static void CreateDirectoryObject(TsmSession tsmSession, string directoryPath)
         {
             string parentDirectory, directoryName;

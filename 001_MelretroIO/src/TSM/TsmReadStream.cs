@@ -21,12 +21,29 @@ namespace Melretro.IO.TSM
         {
         }
 
+        /// <summary>
+        /// Reads the backup object, or the newest archive object, stored under the path.
+        /// </summary>
+        public TsmReadStream(TsmSession tsmSession, string sourceFileFullPath, Melretro.IO.TSM.GetType getType)
+            : this(tsmSession, Path.GetDirectoryName(sourceFileFullPath), Path.GetFileName(sourceFileFullPath), getType)
+        {
+        }
+
         public TsmReadStream(TsmSession tsmSession, string sourceDirectory, string sourceFilename)
+            : this(tsmSession, sourceDirectory, sourceFilename, Melretro.IO.TSM.GetType.Backup)
+        {
+        }
+
+        private TsmReadStream(TsmSession tsmSession, string sourceDirectory, string sourceFilename, Melretro.IO.TSM.GetType getType)
             : base(tsmSession)
         {
-            // Looks up the stored backup object by directory and file name; the trailing 1 is
+            // Looks up the stored object by directory and file name; the trailing 1 is
             // passed straight to the query and not interpreted here.
-            Struct64 objectId = QueryTsm.GetObjectID(tsmSession.TsmSessionHandle, sourceDirectory, sourceFilename, 1);
+            Struct64 objectId;
+            if (getType == Melretro.IO.TSM.GetType.Archive)
+                Helpers.GetArchiveObjectId(tsmSession, Path.Combine(sourceDirectory, sourceFilename), out objectId);
+            else
+                objectId = QueryTsm.GetObjectID(tsmSession.TsmSessionHandle, sourceDirectory, sourceFilename, 1);
             // Joins the two 32-bit halves into one 64-bit id, hi in the upper bits: hi=1, lo=2
             // gives 4294967298.
             ulong objectIdUint64 = objectId.hi;
@@ -56,9 +73,9 @@ namespace Melretro.IO.TSM
                     getList.numObjId  = 1;
                     getList.objId     = objIdListChunk.AddrOfPinnedObject();
                     getList.partialObjData = IntPtr.Zero;
-                    // Starts a get transaction for this one backup object; it stays open until
+                    // Starts a get transaction for this one object; it stays open until
                     // Dispose calls EndGetData.
-                    NativeWrappers.BeginGetData(tsmSession.TsmSessionHandle, 1, Melretro.IO.TSM.GetType.Backup, ref getList); //must manually free the handle
+                    NativeWrappers.BeginGetData(tsmSession.TsmSessionHandle, 1, getType, ref getList); //must manually free the handle
                 }
                 finally
                 {

@@ -17,10 +17,23 @@ namespace Melretro.IO.TSM
         }
 
         /// <summary>
+        /// Writes a backup object, or an archive object, under the path.
+        /// </summary>
+        public TsmWriteStream(TsmSession tsmSession, string destinationFileFullPath, long fileLengthEstimate, bool isCompressed, SendType sendType)
+            : this(tsmSession, Path.GetDirectoryName(destinationFileFullPath), Path.GetFileName(destinationFileFullPath), fileLengthEstimate, isCompressed, sendType)
+        {
+        }
+
+        public TsmWriteStream(TsmSession tsmSession, string destinationDirectory, string destinationFilename, long fileLengthEstimate, bool isCompressed)
+            : this(tsmSession, destinationDirectory, destinationFilename, fileLengthEstimate, isCompressed, SendType.Backup)
+        {
+        }
+
+        /// <summary>
         /// The transaction has to begin before SendObject. Dispose ends the object and then
         /// commits.
         /// </summary>
-        public TsmWriteStream(TsmSession tsmSession, string destinationDirectory, string destinationFilename, long fileLengthEstimate, bool isCompressed)
+        private TsmWriteStream(TsmSession tsmSession, string destinationDirectory, string destinationFilename, long fileLengthEstimate, bool isCompressed, SendType sendType)
             : base(tsmSession)
         {
             NativeWrappers.BeginTransaction(tsmSession.TsmSessionHandle);
@@ -29,8 +42,8 @@ namespace Melretro.IO.TSM
             ObjectName objectName = NativeUtilities.CreateObjectName(tsmSession.TsmSessionHandle, destinationDirectory, destinationFilename,1);//1 == bkup file type otherwise
             ObjectAttributes objectAttributes = NativeUtilities.CreateObjectAttributes(tsmSession.TsmConfigOptions, Path.Combine(destinationDirectory, destinationFilename), fileLengthEstimate, isCompressed);
 
-            // Opens the backup object; later Write calls stream into it until Dispose.
-            NativeWrappers.SendObject(tsmSession.TsmSessionHandle, SendType.Backup, IntPtr.Zero, ref objectName, ref objectAttributes, IntPtr.Zero);
+            // Opens the object; later Write calls stream into it until Dispose.
+            NativeWrappers.SendObject(tsmSession.TsmSessionHandle, sendType, IntPtr.Zero, ref objectName, ref objectAttributes, IntPtr.Zero);
         }
 
         #endregion

@@ -13,6 +13,7 @@ namespace Brabefen.StoragePoint.TivoliStorage.Contractors
         /// <param name="credentials">Credentials to connect with Tivoli</param>
         /// <param name="newData">Stream of the file</param>
         /// <returns>Name of the file that has be imported to Tivoli</returns>
+        [OperationContract]
         [WebInvoke(Method = "POST", UriTemplate = "TIVOLICRUD?credentials={credentials}", ResponseFormat = WebMessageFormat.Json)]
         string BackupOperation(string credentials, Stream newData);
 

@@ -23,10 +23,12 @@ namespace Brabefen.StoragePoint.TivoliStorage.ICRUDConnector
         }
 
         /// <summary>
-        /// Throws FormatException when the input is not valid Base64.
+        /// Throws FormatException when the input is not valid Base64. Missing '=' padding is put back:
+        /// Mono's UriTemplate drops every '=' of a query value.
         /// </summary>
         public static String Base64Decode(String base64EncodedData)
         {
+            base64EncodedData = base64EncodedData.PadRight((base64EncodedData.Length + 3) / 4 * 4, '=');
             var base64EncodedBytes = Convert.FromBase64String(base64EncodedData);
 
             return Encoding.UTF8.GetString(base64EncodedBytes);
