@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Linq;
+using Melretro.IO;
+using Melretro.IO.TSM;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The library calls a caller makes: disk and TSM storage sessions, and the options file.
+    /// </summary>
+    [Collection("TSM")]
+    public class LibraryJobTests
+    {
+        static string TempDirectory()
+        {
+            return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        }
+
+        [Fact]
+        public void DiskSessionWritesReadsListsAndDeletes()
+        {
+            string directory = TempDirectory();
+            string file = Path.Combine(directory, "a.bin");
+            using (StorageSession session = StorageSession.InitializeStorageSession(new DiskStorageOptions()))
+            {
+                session.CreateDirectory(directory);
+                using (Stream write = session.ConstructWriteStream(file, false))
+                    write.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                using (Stream read = session.ConstructReadStream(file))
+                    Assert.Equal(new byte[] { 1, 2, 3 }, Stub.ReadAll(read));
+                Assert.Equal(new[] { "a.bin" }, session.GetFilesInDirectory(directory));
+
+                session.DeleteFile(file);
+                Assert.False(session.FileExists(file));
+                session.DeleteDirectory(directory, true);
+                Assert.False(session.DirectoryExists(directory));
+            }
+        }
+
+        [Fact]
+        public void TsmSessionCopiesAFileToTsmAndBack()
+        {
+            string local = Path.GetTempFileName();
+            string restored = TempDirectory();
+            string path = Stub.NewPath();
+            System.IO.File.WriteAllBytes(local, Stub.Bytes(70000));
+            using (StorageSession session = StorageSession.InitializeStorageSession(new TsmStorageOptions(Stub.Node)))
+            {
+                Helpers.SimpleFileCopyBackup(session, local, path, 65536);
+                Assert.True(session.FileExists(path));
+                Assert.Contains(Path.GetFileName(path), session.GetFilesInDirectory("/docs"));
+
+                Helpers.SimpleFileCopyRestore(session, path, restored, 65536);
+                Assert.Equal(System.IO.File.ReadAllBytes(local), System.IO.File.ReadAllBytes(restored));
+
+                session.CreateDirectory("/docs/sub");
+                Assert.True(session.DirectoryExists("/docs/sub"));
+                Assert.Contains("sub", session.GetSubdirectories("/docs"));
+            }
+        }
+
+        [Fact]
+        public void OptionsFileReadsKeysWithoutCaseAndSkipsLinesWithoutValue()
+        {
+            string file = Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "TCPSERVERADDRESS   tsm.example\nlonely\n  tcpport\t1500  \ninclude a\ninclude b\n");
+
+            OptionsFile options = OptionsFile.Read(file);
+
+            Assert.Equal("tsm.example", options.GetFirst("tcpServerAddress"));
+            Assert.Equal("1500", options.GetLast("TCPPORT"));
+            Assert.Equal(new[] { "a", "b" }, options.GetAll("include"));
+            Assert.False(options.Contains("lonely"));
+            Assert.Equal(4, options.Options.Count());
+        }
+    }
+}
