@@ -1,10 +1,12 @@
 using System;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Net.Sockets;
 using System.ServiceModel.Web;
 using Brabefen.StoragePoint.TivoliStorage;
 using Brabefen.StoragePoint.TivoliStorage.Contractors;
+using Brabefen.StoragePoint.TivoliStorage.ICRUDConnector;
 using Brabefen.StoragePoint.TivoliStorage.Services;
 using Xunit;
 
@@ -40,10 +42,11 @@ namespace Tests
             using (WebServiceHost features = Program.Open(typeof(TivoliFeatures), typeof(ITivoliFeatures), baseAddress))
             using (HttpClient client = new HttpClient())
             {
-                HttpResponseMessage backup = client.PostAsync(baseAddress + "TIVOLICRUD" + Query(Stub.Credentials(path, "typeBackup", "Backup", "Length", data.Length.ToString())),
-                    new ByteArrayContent(data)).Result;
+                ByteArrayContent body = new ByteArrayContent(data);
+                body.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+                HttpResponseMessage backup = client.PostAsync(baseAddress + "TIVOLICRUD" + Query(Stub.Credentials(path, "typeBackup", "Backup", "Length", data.Length.ToString())), body).Result;
                 Assert.Equal(HttpStatusCode.OK, backup.StatusCode);
-                Assert.Equal("\"" + path + "\"", backup.Content.ReadAsStringAsync().Result);
+                Assert.Equal(path, HelperFunctions.JsonDeserialize<string>(backup.Content.ReadAsStringAsync().Result));
 
                 Assert.Equal("true", client.GetStringAsync(baseAddress + "FILEEXITS/" + Query(Stub.Credentials(path, "typeBackup", "Backup"))).Result);
                 Assert.Equal(data, client.GetByteArrayAsync(baseAddress + "TIVOLICRUD/GET/" + Query(Stub.Credentials(path, "typeRestore", "Backup"))).Result);

@@ -42,7 +42,8 @@ namespace Melretro.IO.File
         {
             FileMode mode = read ? FileMode.Open : create ? FileMode.Create : append ? FileMode.Append : FileMode.OpenOrCreate;
             FileOptions options = noBuffering || writeThrough ? FileOptions.WriteThrough : FileOptions.None;
-            FileStream stream = new FileStream(fileFullPath, mode, read ? FileAccess.Read : FileAccess.Write, read ? FileShare.Read : FileShare.None, 4096, options);
+            // Shared for all: under Mono the caller's stream leaves the handle open until it is collected.
+            FileStream stream = new FileStream(fileFullPath, mode, read ? FileAccess.Read : FileAccess.Write, FileShare.ReadWrite | FileShare.Delete, 4096, options);
             // The handle now belongs to the caller's stream, so this one must not close it when collected.
             GC.SuppressFinalize(stream);
             return stream.SafeFileHandle;
