@@ -83,15 +83,16 @@ namespace Tests
         }
 
         [Fact]
-        public void ConnectorRetriesOnAFreshSessionWhenTheCachedOneFails()
+        public void ConnectorRetriesABackupOnAFreshSessionWhenTheCachedOneFails()
         {
             string path = Stub.NewPath();
-            crud.BackupOperation(Stub.Credentials(path, "typeBackup", "Backup", "Length", "1"), new MemoryStream(new byte[1]));
-            TsmSession cached = TivoliConnector.GetSessionFromClient(Stub.Node, Stub.Password, TivoliRESTConstants.KEY_FILEEXTIS);
+            TsmSession cached = TivoliConnector.GetSessionFromClient(Stub.Node, Stub.Password, TivoliRESTConstants.KEY_BACKUP);
             NativeMethods.TsmTerminate(cached.TsmSessionHandle);
 
-            Assert.True(features.FileExits(Stub.Credentials(path, "typeBackup", "Backup")));
+            crud.BackupOperation(Stub.Credentials(path, "typeBackup", "Backup", "Length", "3"), new MemoryStream(new byte[] { 1, 2, 3 }));
+
             Assert.True(cached.isDisposed);
+            Assert.Equal(new byte[] { 1, 2, 3 }, Stub.ReadAll(crud.RetrieveFile(Stub.Credentials(path, "typeRestore", "Backup"))));
         }
 
         [Fact]
