@@ -156,16 +156,8 @@ namespace Melretro.IO.TSM
         /// </summary>
         internal static List<QryRespArchiveData> GetArchiveMetadata(TsmSessionHandle tsmSessionHandle, string highlevel, string lowlevel)
         {
-            var objName = new ObjectNameTSM { fs = TSMConstants.FilespaceName, hl = highlevel, ll = lowlevel, objType = (byte)TsmObjectType.File };
-            var queryArchiveData = new QueryArchiveData { stVersion = 1 };
-
-            IntPtr objPointer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ObjectNameTSM)));
-            Marshal.StructureToPtr(objName, objPointer, false);
-            queryArchiveData.objName = objPointer;
-
-            var queryDataPointer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(QueryArchiveData)));
-            Marshal.StructureToPtr(queryArchiveData, queryDataPointer, false);
-
+            IntPtr objPointer = ToNative(new ObjectNameTSM { fs = TSMConstants.FilespaceName, hl = highlevel, ll = lowlevel, objType = (byte)TsmObjectType.File });
+            IntPtr queryDataPointer = ToNative(new QueryArchiveData { stVersion = 1, objName = objPointer });
             try
             {
                 return PerformQuery<QryRespArchiveData>(tsmSessionHandle, QueryType.Archive, queryDataPointer);
@@ -177,6 +169,16 @@ namespace Melretro.IO.TSM
             }
         }
         
+        /// <summary>
+        /// Copies a struct to native memory, which the caller frees with FreeHGlobal.
+        /// </summary>
+        private static IntPtr ToNative(object structure)
+        {
+            IntPtr pointer = Marshal.AllocHGlobal(Marshal.SizeOf(structure));
+            Marshal.StructureToPtr(structure, pointer, false);
+            return pointer;
+        }
+
         private static List<T> PerformQuery<T>(TsmSessionHandle tsmSessionHandle, QueryType queryType,
             IntPtr queryBuffer)
         {
