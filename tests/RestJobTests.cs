@@ -52,6 +52,10 @@ namespace Tests
             crud.UpdateFile(Stub.Credentials(path, "deleteType", "Backup", "typeBackup", "Backup", "Length", "20"), new MemoryStream(newData));
 
             Assert.Equal(newData, Stub.ReadAll(crud.RetrieveFile(Stub.Credentials(path, "typeRestore", "Backup"))));
+
+            // An update whose backup fails, here for want of its Length, keeps the stored document.
+            Assert.ThrowsAny<FaultException<TivoliExceptionREST>>(() => crud.UpdateFile(Stub.Credentials(path, "deleteType", "Backup", "typeBackup", "Backup"), new MemoryStream(Stub.Bytes(30))));
+            Assert.Equal(newData, Stub.ReadAll(crud.RetrieveFile(Stub.Credentials(path, "typeRestore", "Backup"))));
         }
 
         [Fact]

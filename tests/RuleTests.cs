@@ -46,6 +46,7 @@ namespace Tests
             Assert.ThrowsAny<FaultException<TivoliExceptionREST>>(() => crud.RetrieveFile(Stub.Credentials(path, "typeRestore", "Backup")));
             Assert.ThrowsAny<FaultException<TivoliExceptionREST>>(() => crud.RetrieveFile(Stub.Credentials(path, "typeRestore", "Archive")));
             Assert.ThrowsAny<FaultException<TivoliExceptionREST>>(() => crud.DeleteFile(Stub.Credentials(path, "deleteType", "Backup")));
+            Assert.ThrowsAny<FaultException<TivoliExceptionREST>>(() => crud.DeleteFile(Stub.Credentials(path, "deleteType", "Archive")));
             Assert.False(features.FileExits(Stub.Credentials(path, "typeBackup", "Backup")));
         }
 
@@ -93,6 +94,34 @@ namespace Tests
 
             Assert.True(cached.isDisposed);
             Assert.Equal(new byte[] { 1, 2, 3 }, Stub.ReadAll(crud.RetrieveFile(Stub.Credentials(path, "typeRestore", "Backup"))));
+
+            // A cached session that fails after the first chunk was read: the retry sends the whole input.
+            byte[] data = Stub.Bytes(200000);
+            cached = TivoliConnector.GetSessionFromClient(Stub.Node, Stub.Password, TivoliRESTConstants.KEY_BACKUP);
+            crud.BackupOperation(Stub.Credentials(path, "typeBackup", "Backup", "Length", data.Length.ToString()), new FirstReadStream(data, () => NativeMethods.TsmTerminate(cached.TsmSessionHandle)));
+            Assert.Equal(data, Stub.ReadAll(crud.RetrieveFile(Stub.Credentials(path, "typeRestore", "Backup"))));
+        }
+
+        /// <summary>
+        /// Runs an action on its first read, before it hands out the bytes.
+        /// </summary>
+        class FirstReadStream : MemoryStream
+        {
+            Action onFirstRead;
+
+            public FirstReadStream(byte[] data, Action onFirstRead) : base(data)
+            {
+                this.onFirstRead = onFirstRead;
+            }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                Action action = onFirstRead;
+                onFirstRead = null;
+                if (action != null)
+                    action();
+                return base.Read(buffer, offset, count);
+            }
         }
 
         [Fact]

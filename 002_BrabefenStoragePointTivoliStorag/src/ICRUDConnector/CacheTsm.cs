@@ -103,6 +103,9 @@ namespace Brabefen.StoragePoint.TivoliStorage.ICRUDConnector
                 if (cacheSessions.Contains(key))
                 {
                     TsmSession session = cacheSessions.Remove(key) as TsmSession;
+                    // The entry may have expired since Contains, which takes no lock of this class.
+                    if (session == null)
+                        return;
                     // A session still in use is not closed here but handed to the garbage queue,
                     // so a running operation keeps its handle.
                     if (!session.isDisposed && !session.SessionInUse)
@@ -179,7 +182,10 @@ namespace Brabefen.StoragePoint.TivoliStorage.ICRUDConnector
 
         public void AddTsmSession(TsmSession session)
         {
-            this.sessions.Add(session);
+            lock (sessions)
+            {
+                this.sessions.Add(session);
+            }
 
         }
 
@@ -192,18 +198,22 @@ namespace Brabefen.StoragePoint.TivoliStorage.ICRUDConnector
                 Thread.Sleep(System.TimeSpan.FromMinutes(1));
                 try
                 {
-                    if (sessions.Count > 0)
+                    // Request threads add to the list while this pass runs over it.
+                    lock (sessions)
                     {
-                        foreach (var item in sessions)
+                        if (sessions.Count > 0)
                         {
-                            if (!item.SessionInUse && !item.isDisposed)
+                            foreach (var item in sessions)
                             {
-                                item.Close();
+                                if (!item.SessionInUse && !item.isDisposed)
+                                {
+                                    item.Close();
+                                }
                             }
+                            // Only closed sessions leave the list; ones still in use are retried on
+                            // the next pass.
+                            this.sessions.RemoveAll((s) => s.isDisposed == true);
                         }
-                        // Only closed sessions leave the list; ones still in use are retried on
-                        // the next pass.
-                        this.sessions.RemoveAll((s) => s.isDisposed == true);
                     }
                 }
                 catch

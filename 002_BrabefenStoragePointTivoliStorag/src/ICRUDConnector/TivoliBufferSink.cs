@@ -25,6 +25,16 @@ namespace Brabefen.StoragePoint.TivoliStorage.ICRUDConnector
         public static void Backup(TivoliRequest writerResource, Stream backupData)
         {
             TsmSession session;
+            // The retry sends the input again from where it started, so an input that can't seek
+            // back there is read into memory first.
+            if (!backupData.CanSeek)
+            {
+                MemoryStream copy = new MemoryStream();
+                backupData.CopyTo(copy);
+                copy.Position = 0;
+                backupData = copy;
+            }
+            long start = backupData.Position;
             try
             {
                 session = GetSessionFromClient(writerResource.UserName, writerResource.Password, TivoliRESTConstants.KEY_BACKUP);
@@ -42,6 +52,7 @@ namespace Brabefen.StoragePoint.TivoliStorage.ICRUDConnector
 
                 // The failed cached session is evicted so the next call builds a new one.
                 cacheTsmInstance.Remove(string.Format(TivoliRESTConstants.KEY_BACKUP, writerResource.UserName, writerResource.Password));
+                backupData.Position = start;
                 // The retry session is not cached and is disposed in the finally below; a second
                 // failure propagates to the caller.
                 session = StorageSession.InitializeClientSession(writerResource.UserName, writerResource.Password, false);
@@ -111,7 +122,7 @@ namespace Brabefen.StoragePoint.TivoliStorage.ICRUDConnector
             {
                 Monitor.Enter(mutexSession);
 
-                string key = string.Format(string.Format(keyFormat, loginClient, password));
+                string key = string.Format(keyFormat, loginClient, password);
                 TsmSession temporalSession = cacheTsmInstance.Get(key);
 
                 if (temporalSession == null)
@@ -243,8 +254,8 @@ namespace Brabefen.StoragePoint.TivoliStorage.ICRUDConnector
         {
             string backupType = deleteRequest.AdditionalValues[TivoliRESTConstants.TSM_DELETE_TYPE];
             bool success = false;
-            // Any type containing "Backup" deletes a backup object and always reports success;
-            // others report the archive delete result.
+            // Any type containing "Backup" deletes a backup object; others delete the archive
+            // objects, and a path with none is an error.
             if (backupType.Contains("Backup"))
             {
                 Helpers.DeleteFile(session, deleteRequest.TivoliPath);
@@ -253,6 +264,8 @@ namespace Brabefen.StoragePoint.TivoliStorage.ICRUDConnector
             else
             {
                 success = Helpers.DeleteArchiveFile(session, deleteRequest.TivoliPath);
+                if (!success)
+                    throw new STPException(string.Format(STPConstants.ERROR_ARCHIVE_INVALID_PATH, deleteRequest.TivoliPath));
             }
 
             return success;

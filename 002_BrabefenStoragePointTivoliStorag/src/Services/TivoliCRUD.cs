@@ -119,11 +119,27 @@ namespace Brabefen.StoragePoint.TivoliStorage.Services
         {
             try
             {
+                TivoliRequest stored = HelperFunctions.JsonDeserialize<TivoliRequest>(HelperFunctions.Base64Decode(credentials));
                 logger.Info(
                     string.Format(TivoliRESTConstants.UPDATE_REST_OPERATION,
-                            HelperFunctions.JsonDeserialize<TivoliRequest>(HelperFunctions.Base64Decode(credentials)).ToString()));
+                            stored.ToString()));
+                // The stored document is read before the delete, so that it is backed up again
+                // when the new one fails.
+                string storedType = stored.AdditionalValues[TivoliRESTConstants.TSM_DELETE_TYPE].Contains("Backup") ? "Backup" : "Archive";
+                stored.AdditionalValues[TivoliRESTConstants.TSM_RESTORE_TYPE] = storedType;
+                stored.AdditionalValues[TivoliRESTConstants.TSM_BACKUP_TYPE] = storedType;
+                Stream storedData = this.RetrieveFile(HelperFunctions.Base64Encode(HelperFunctions.JsonSerializer(stored)));
+                stored.AdditionalValues[TivoliRESTConstants.LENGTH_BACKUP_KEY] = storedData.Length.ToString();
                 this.DeleteFile(credentials);
-                this.BackupOperation(credentials, updateData);
+                try
+                {
+                    this.BackupOperation(credentials, updateData);
+                }
+                catch
+                {
+                    this.BackupOperation(HelperFunctions.Base64Encode(HelperFunctions.JsonSerializer(stored)), storedData);
+                    throw;
+                }
             }
             catch (Exception ex)
             {
