@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Melretro.IO;
@@ -29,7 +30,7 @@ namespace Tests
                 using (Stream write = session.ConstructWriteStream(file, false))
                     write.Write(new byte[] { 1, 2, 3 }, 0, 3);
                 using (Stream read = session.ConstructReadStream(file))
-                    Assert.Equal(new byte[] { 1, 2, 3 }, Stub.ReadAll(read));
+                    Assert.Equal("abc", System.Text.Encoding.ASCII.GetString(Stub.ReadAll(read)));
                 Assert.Equal(new[] { "a.bin" }, session.GetFilesInDirectory(directory));
 
                 session.DeleteFile(file);
@@ -58,6 +59,16 @@ namespace Tests
                 session.CreateDirectory("/docs/sub");
                 Assert.True(session.DirectoryExists("/docs/sub"));
                 Assert.Contains("sub", session.GetSubdirectories("/docs"));
+
+                // A source whose reads come short of the buffer before its end, as a pipe's do.
+                string pipe = TempDirectory();
+                Process.Start("mkfifo", pipe).WaitForExit();
+                Process writer = Process.Start("sh", "-c 'exec 3>" + pipe + "; printf ab >&3; sleep 0.3; printf c >&3'");
+                string piped = Stub.NewPath();
+                Helpers.SimpleFileCopyBackup(session, pipe, piped, 65536);
+                writer.WaitForExit();
+                Helpers.SimpleFileCopyRestore(session, piped, pipe + ".restored", 65536);
+                Assert.Equal("abc", System.IO.File.ReadAllText(pipe + ".restored"));
             }
         }
 

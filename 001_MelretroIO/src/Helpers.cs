@@ -116,7 +116,7 @@ namespace Melretro.IO
                         bytesRead = fileStream.Read(buffer, 0, fileCopierBufferSize);
                         writeStream.Write(buffer, 0, bytesRead);
 
-                    } while (bytesRead >= fileCopierBufferSize);
+                    } while (bytesRead > 0);
                 }
             }
             else

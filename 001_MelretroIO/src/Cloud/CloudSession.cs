@@ -84,7 +84,7 @@ namespace Melretro.IO.Cloud
                {
                   bytesRead = sourceFileStream.Read(buffer, 0, fileCopierBufferSize);
                   destinationFileStream.Write(buffer, 0, bytesRead);
-               } while (bytesRead >= fileCopierBufferSize);
+               } while (bytesRead > 0);
             }
          }
       }
