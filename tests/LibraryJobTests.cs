@@ -30,7 +30,7 @@ namespace Tests
                 using (Stream write = session.ConstructWriteStream(file, false))
                     write.Write(new byte[] { 1, 2, 3 }, 0, 3);
                 using (Stream read = session.ConstructReadStream(file))
-                    Assert.Equal("abc", System.Text.Encoding.ASCII.GetString(Stub.ReadAll(read)));
+                    Assert.Equal(new byte[] { 1, 2, 3 }, Stub.ReadAll(read));
                 Assert.Equal(new[] { "a.bin" }, session.GetFilesInDirectory(directory));
 
                 session.DeleteFile(file);
