@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.ServiceModel;
 using System.Text;
+using System.Threading.Tasks;
 using Brabefen.StoragePoint.TivoliStorage.ICRUDConnector;
 using Brabefen.StoragePoint.TivoliStorage.Resources;
 using Brabefen.StoragePoint.TivoliStorage.Services;
@@ -121,6 +122,20 @@ namespace Tests
                 if (action != null)
                     action();
                 return base.Read(buffer, offset, count);
+            }
+        }
+
+        [Fact]
+        public void FailingTsmActionIsTriedFourTimesThenThrows()
+        {
+            using (TsmSession session = StorageSession.InitializeClientSession(Stub.Node, Stub.Password, false))
+            {
+                int attempts = 0;
+                Task<Exception> run = Task.Run(() => Record.Exception(() => TsmHelper.TryToPerformTSMAction(() => { attempts++; throw new IOException("down"); }, session)));
+
+                Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
+                Assert.IsType<IOException>(run.Result);
+                Assert.Equal(4, attempts);
             }
         }
 

@@ -53,7 +53,8 @@ namespace Melretro.IO
         {
             foreach (Type classType in GetAllTypesSubTypes(typeof(ILogger)))
             {
-                if (IsValidForInstantiate(classType))
+                // LoggerIO itself is skipped: while its own static field is being set, its Instance is null.
+                if (IsValidForInstantiate(classType) && classType != typeof(LoggerIO))
                 {
                     instanceLogger = classType.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public).GetValue(null, null) as ILogger;
                     break;

@@ -48,8 +48,8 @@ struct ObjectAttributes { uint16_t stVersion; wch owner[65]; Struct64 sizeEstima
 struct ManagementClassBindingKey { uint16_t stVersion; wch mcName[31]; int32_t backup_cg_exists, archive_cg_exists; wch backup_copy_dest[31], archive_copy_dest[31]; };
 struct DataBlk { uint16_t stVersion; uint32_t bufferLen, numBytes; uint8_t* bufferPtr; uint32_t numBytesCompressed; };
 struct GetList { uint16_t stVersion; uint32_t numObjId; const Struct64* objId; void* partialObjData; };
-struct QueryBackupData { uint16_t stVersion; const ObjectName* objName; const char* owner; uint8_t objState; TsmDate pitDate; };
-struct QueryArchiveData { uint16_t stVersion; const ObjectNameTSM* objName; const char* owner; TsmDate insDateLowerBound, insDateUpperBound, expDateLowerBound, expDateUpperBound; const char* descr; };
+struct QueryBackupData { uint16_t stVersion; const ObjectName* objName; const wch* owner; uint8_t objState; TsmDate pitDate; };
+struct QueryArchiveData { uint16_t stVersion; const ObjectNameTSM* objName; const wch* owner; TsmDate insDateLowerBound, insDateUpperBound, expDateLowerBound, expDateUpperBound; const wch* descr; };
 struct QryRespBackupData {
     uint16_t stVersion; ObjectName objName; uint32_t copyGroup; wch mcName[31], owner[65]; Struct64 objId, reserved; uint8_t mediaClass, objState;
     TsmDate insDate, expDate; uint16_t objInfolen; uint8_t objInfo[500]; Struct160 restoreOrderExt; Struct64 sizeEstimate, baseObjId;
@@ -564,12 +564,12 @@ short tsmBeginQuery(uint32_t h, int queryType, void* buf) {
         auto q = (const QueryBackupData*)buf;
         if (!q->objName) return RC_NULL;
         fs = u8(q->objName->fs, 1025); hl = u8(q->objName->hl, 1025); ll = u8(q->objName->ll, 257); type = q->objName->objType;
-        owner = q->owner ? q->owner : ""; states = q->objState; kind = 'B';
+        owner = q->owner ? u8(q->owner) : ""; states = q->objState; kind = 'B';
     } else if (queryType == 0) {   // Archive
         auto q = (const QueryArchiveData*)buf;
         if (!q->objName) return RC_NULL;
         fs = u8(q->objName->fs, 1025); hl = u8(q->objName->hl, 1025); ll = u8(q->objName->ll, 257); type = q->objName->objType;
-        owner = q->owner ? q->owner : ""; descr = q->descr ? q->descr : ""; kind = 'A';
+        owner = q->owner ? u8(q->owner) : ""; descr = q->descr ? u8(q->descr) : ""; kind = 'A';
     } else {
         return RC_TYPE;
     }

@@ -38,8 +38,8 @@ namespace Melretro.IO.TSM
         /// </summary>
         internal static void ValidateAPILibrary()
         {
-            // Runs silently, so the version is printed and the 52200 check is applied only when
-            // silent is false.
+            // Runs silently: the version is printed only when silent is false, while the 52200
+            // check always applies.
             ValidateAPILibrary(true);
         }
 
@@ -51,10 +51,10 @@ namespace Melretro.IO.TSM
             if (!silent)
             {
                 Console.WriteLine(string.Format("TSM Library Version {0}, Release {1}, Level {2}.{3} (Unicode: {4})", version.version, version.release, version.level, version.subLevel, version.unicode == 1 ? "Yes" : "No"));
-                if (apiVersion < 52200)
-                {
-                    throw new TsmVersionException("TSM library tsmapi.dll version is incompatible.");
-                }
+            }
+            if (apiVersion < 52200)
+            {
+                throw new TsmVersionException("TSM library tsmapi.dll version is incompatible.");
             }
             // copy information
             appApiVersion = version;

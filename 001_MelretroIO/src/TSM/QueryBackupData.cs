@@ -11,7 +11,7 @@ namespace Melretro.IO.TSM
    /// <summary>
    /// Note: QueryBackupData struct has been deprecated in favor of QryInfo and QryRespBackupData.
    /// </summary>
-   [StructLayout(LayoutKind.Sequential, Pack = 8)]
+   [StructLayout(LayoutKind.Sequential, Pack = 8, CharSet = CharSet.Unicode)]
    internal struct QueryBackupData
    {
       // The version of this stucture. This parameter must be sDefaultStructureCodeVersion

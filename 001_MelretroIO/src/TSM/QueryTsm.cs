@@ -57,11 +57,12 @@ namespace Melretro.IO.TSM
             {
                 NativeWrappers.BeginQuery(tsmSessionHandle, QueryType.Backup, ref queryBackupData);
             }
-            finally
+            catch
             {
-                // The name buffer is freed right after BeginQuery, which assumes the native side
-                // has copied the query by then.
+                // The name buffer stays allocated while the responses are read; it is freed here
+                // only when the query did not begin.
                 Marshal.FreeHGlobal(pObjName);
+                throw;
             }
 
             var objQueryResponseData = new QryRespBackupData { stVersion = 5 };
@@ -90,10 +91,11 @@ namespace Melretro.IO.TSM
                     objQueryResponseData = (QryRespBackupData)Marshal.PtrToStructure(pRespBuff, typeof(QryRespBackupData));
                 }
                 Marshal.FreeHGlobal(pRespBuff);
+                Marshal.FreeHGlobal(pObjName);
             }
             
-            // EndQuery is skipped if GetNextQueryObject throws, which leaves the query open on the
-            // session.
+            // EndQuery is skipped if GetNextQueryObject throws; that wrapper has then already ended
+            // the session, and the query with it.
             NativeWrappers.EndQuery(tsmSessionHandle);
 
             Struct64 objId = new Struct64

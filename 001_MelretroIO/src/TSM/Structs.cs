@@ -85,7 +85,7 @@ namespace Melretro.IO.TSM
         public byte encryptionType;
         public int clientDeduplicated;
     };
-    [StructLayout(LayoutKind.Sequential, Pack = 8)]
+    [StructLayout(LayoutKind.Sequential, Pack = 8, CharSet = CharSet.Unicode)]
     internal struct QueryArchiveData
     {
         internal ushort stVersion;   /* structure version ID */
@@ -95,7 +95,7 @@ namespace Melretro.IO.TSM
         /// </summary>
         internal IntPtr objName;
         /// <summary>
-        /// Strings here marshal as pointers to native text, not as inline buffers.
+        /// Strings here marshal as pointers to native UTF-16 text, not as inline buffers.
         /// </summary>
         internal string owner;             /* (dsChar_t *) object owner */
         internal TsmDate insDateLowerBound;      /* (dsmDate) insert date - lower bound */

@@ -136,7 +136,7 @@ namespace Melretro.IO.TSM
                     (byte)TsmObjectType.Directory);
 
                 var objAttr = NativeUtilities.CreateObjectAttributes(tsmSession.TsmConfigOptions,
-                    Path.Combine(directoryPath, Path.DirectorySeparatorChar.ToString()), 0L, false);
+                    directoryPath + Path.DirectorySeparatorChar, 0L, false);
 
                 NativeWrappers.SendObject(tsmSession.TsmSessionHandle, SendType.Backup, IntPtr.Zero, ref objName, ref objAttr, IntPtr.Zero);
             }
@@ -256,9 +256,9 @@ namespace Melretro.IO.TSM
         {
             var attempts = 0;
 
-            // Up to 2000 attempts; the sleep grows by 2 s each time, e.g. 2 s after the first
-            // failure and 20 s after the tenth.
-            while (attempts < 2000)
+            // Up to AttemptsLimit attempts; the sleep grows by 2 s each time, e.g. 2 s after the
+            // first failure and 6 s after the third.
+            while (attempts < AttemptsLimit)
             {
                 attempts++;
 
@@ -287,7 +287,7 @@ namespace Melretro.IO.TSM
                     LoggerIO.Instance.Info(string.Format("Failed in attempt {0}, trying to reset session...", attempts));
                     // On the last attempt the error is thrown again instead of resetting the
                     // session once more.
-                    if (attempts == 2000)
+                    if (attempts == AttemptsLimit)
                     {
                         LoggerIO.Instance.Info("TSM action failed.");
                         throw ex;
