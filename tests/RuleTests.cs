@@ -62,6 +62,26 @@ namespace Tests
         }
 
         [Fact]
+        public void BackupTheServerFailsToStoreIsAnError()
+        {
+            string path = Stub.NewPath();
+            string data = Path.Combine(Environment.GetEnvironmentVariable("TSM_STUB_DIR"), "data");
+            Directory.CreateDirectory(data);
+            Directory.Move(data, data + ".aside");
+            System.IO.File.WriteAllText(data, "the server's storage is not a folder");
+            try
+            {
+                Assert.ThrowsAny<FaultException<TivoliExceptionREST>>(() => crud.BackupOperation(Stub.Credentials(path, "typeBackup", "Backup", "Length", "1"), new MemoryStream(new byte[1])));
+            }
+            finally
+            {
+                System.IO.File.Delete(data);
+                Directory.Move(data + ".aside", data);
+            }
+            Assert.False(features.FileExits(Stub.Credentials(path, "typeBackup", "Backup")));
+        }
+
+        [Fact]
         public void HoldOnAPathWithoutArchiveNamesThePath()
         {
             string path = Stub.NewPath();

@@ -270,7 +270,7 @@ namespace Melretro.IO.TSM
 
             if (tsmReturnCode != 0)
             {
-                string errorMessage = NativeUtilities.GetErrorMessageKill(tsmReturnCode, (uint)sessionHandle);
+                string errorMessage = NativeUtilities.GetErrorMessageNoKill(tsmReturnCode, (uint)sessionHandle);
                 throw new TsmSendObjectException(errorMessage);
             }
         }

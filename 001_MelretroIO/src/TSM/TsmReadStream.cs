@@ -94,6 +94,7 @@ namespace Melretro.IO.TSM
             // The native API writes straight into this buffer, so it has to be pinned for as long
             // as the stream lives; Dispose returns it.
             tsmReadBuffer = ManagedBufferPool.Default.GetPinnedBuffer(TSM_READ_BUFFER_SIZE);
+            bool firstBlockRead = false;
             try
             {
                 tsmReadDataBlock.stVersion = 2;
@@ -107,6 +108,7 @@ namespace Melretro.IO.TSM
                 tsmReadBufferPosition = 0;
                 tsmReadBufferLength = (int)tsmReadDataBlock.numBytes;
                 tsmReadBufferBytesRemaining = tsmReadBufferLength - tsmReadBufferPosition;
+                firstBlockRead = true;
             }
             catch (TsmObjectNotFoundException moriginalException)
             {
@@ -117,6 +119,13 @@ namespace Melretro.IO.TSM
                     throw new TsmGetObjectException(moriginalException.Data["TSMMessage"] as string);
                 }
                 throw;
+            }
+            finally
+            {
+                // No instance reaches the caller when the first fetch fails, so the get is ended
+                // and the buffer returned here.
+                if (!firstBlockRead)
+                    Dispose();
             }
         }
 
@@ -249,14 +258,18 @@ namespace Melretro.IO.TSM
                         try
                         {
                             // EndGetObject comes before EndGetData, the reverse of the begin
-                            // order. Any failure is only logged so that disposing never throws.
+                            // order. Any failure is only logged so that disposing never throws;
+                            // the buffer is returned either way.
                             NativeWrappers.EndGetObject(TsmSession.TsmSessionHandle);
                             NativeWrappers.EndGetData(TsmSession.TsmSessionHandle);
-                            ((MemorySegment)tsmReadBuffer).Dispose();
                         }
                         catch (Exception mcloseException)
                         {
                             Console.WriteLine(string.Format("Could not close TsmReadStream because of: " + mcloseException.Message));
+                        }
+                        finally
+                        {
+                            ((MemorySegment)tsmReadBuffer).Dispose();
                         }
                     }
 

@@ -37,13 +37,23 @@ namespace Melretro.IO.TSM
             : base(tsmSession)
         {
             NativeWrappers.BeginTransaction(tsmSession.TsmSessionHandle);
+            try
+            {
+                // The trailing 1 is passed through to CreateObjectName as it stands.
+                ObjectName objectName = NativeUtilities.CreateObjectName(tsmSession.TsmSessionHandle, destinationDirectory, destinationFilename,1);//1 == bkup file type otherwise
+                ObjectAttributes objectAttributes = NativeUtilities.CreateObjectAttributes(tsmSession.TsmConfigOptions, Path.Combine(destinationDirectory, destinationFilename), fileLengthEstimate, isCompressed);
 
-            // The trailing 1 is passed through to CreateObjectName as it stands.
-            ObjectName objectName = NativeUtilities.CreateObjectName(tsmSession.TsmSessionHandle, destinationDirectory, destinationFilename,1);//1 == bkup file type otherwise
-            ObjectAttributes objectAttributes = NativeUtilities.CreateObjectAttributes(tsmSession.TsmConfigOptions, Path.Combine(destinationDirectory, destinationFilename), fileLengthEstimate, isCompressed);
-
-            // Opens the object; later Write calls stream into it until Dispose.
-            NativeWrappers.SendObject(tsmSession.TsmSessionHandle, sendType, IntPtr.Zero, ref objectName, ref objectAttributes, IntPtr.Zero);
+                // Opens the object; later Write calls stream into it until Dispose.
+                NativeWrappers.SendObject(tsmSession.TsmSessionHandle, sendType, IntPtr.Zero, ref objectName, ref objectAttributes, IntPtr.Zero);
+            }
+            catch
+            {
+                // No instance reaches the caller to end the transaction, so it is aborted here; the
+                // abort's own result is not checked, so the original error is the one thrown.
+                ushort reason = 0;
+                NativeMethods.TsmEndTxn(tsmSession.TsmSessionHandle, (byte)EndVote.Abort, ref reason);
+                throw;
+            }
         }
 
         #endregion
@@ -126,7 +136,8 @@ namespace Melretro.IO.TSM
                             try
                             {
                                 // EndTransaction with Commit runs even if EndSendObject fails.
-                                // Both errors are only logged.
+                                // Either error is logged and thrown, so the object is not taken
+                                // as written.
                                 NativeWrappers.EndSendObject(TsmSession.TsmSessionHandle);
                             }
                             finally
@@ -137,6 +148,7 @@ namespace Melretro.IO.TSM
                         catch (Exception mcloseException)
                         {
                             Console.WriteLine(string.Format("Could not close TsmWriteStream because of: " + mcloseException.Message));
+                            throw;
                         }
                     }
 
