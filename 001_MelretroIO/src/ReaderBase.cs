@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Melretro.IO.Compression;
 using Melretro.IO.File;
@@ -42,6 +44,26 @@ namespace Melretro.IO {
         internal abstract Guid Read(string sourceDirectory, string sourceFilename, string destinationDirectory, string destinationFilename, string fileRangesString);
 
         private long bufferCounter;
+
+        // Reads until count bytes are in the buffer or the stream ends: one Read may return fewer bytes before the end (a TSM
+        // block boundary, a network stream), and EnqueueBuffer takes a short block as the end of the file.
+        protected static int ReadBlock(Stream stream, byte[] buffer, int count) {
+            int total = 0, read;
+            while (total < count && (read = stream.Read(buffer, total, count - total)) > 0)
+                total += read;
+            return total;
+        }
+
+        // Lets a file header be read only as a FileHeader and the plain values it holds, so the stored bytes name no other type.
+        protected sealed class FileHeaderBinder : SerializationBinder {
+            public override Type BindToType(string assemblyName, string typeName) {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type != null && (typeof(FileHeader).IsAssignableFrom(type) || type.IsPrimitive || type.IsEnum || type == typeof(string)
+                    || type == typeof(Guid) || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(decimal)))
+                    return type;
+                throw new SerializationException(string.Format("A file header does not hold the type {0}.", typeName));
+            }
+        }
 
         // Reads an entire logical file in
         protected bool EnqueueBuffer(BufferWrapper bufferWrapper, int bytesRead) {

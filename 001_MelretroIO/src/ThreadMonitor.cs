@@ -184,7 +184,7 @@ namespace Melretro.IO
         internal bool FileCopierResettable
         {
             get { return fileCopierResettable; }
-            set { fileCopierResettable = true; }
+            set { fileCopierResettable = value; }
         }
 
         #endregion

@@ -107,7 +107,7 @@ namespace Melretro.IO.Cloud
                      //read it all
                      if (fileRanges == null)
                      {
-                        bytesRead = cloudStream.Read(bufferWrapper.Buffer, 0, FileReadBufferSize);
+                        bytesRead = ReadBlock(cloudStream, bufferWrapper.Buffer, FileReadBufferSize);
                         ThreadMonitor.TotalBytesRead += bytesRead;
                         if (bytesRead == 0 || (EnqueueBuffer(bufferWrapper, bytesRead) && cloudStream.Position == cloudStream.Length))
                            break;
@@ -150,6 +150,7 @@ namespace Melretro.IO.Cloud
          try
          {
             BinaryFormatter deserializer = new BinaryFormatter();
+            deserializer.Binder = new FileHeaderBinder();
             FileHeader = (FileHeader)deserializer.Deserialize(cloudStream);
          }
          catch (Exception exception)

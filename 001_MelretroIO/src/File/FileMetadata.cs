@@ -47,9 +47,9 @@ namespace Melretro.IO.File
         // ReSharper restore UnusedMember.Local
         internal string SourceFilenameFullPath
         {
-            // Built from the header and not from the sourceDirectory field, so it can differ from
-            // SourceDirectory when the five-argument constructor is used.
-            get { return Path.Combine(fileHeader.SourceDirectory, fileHeader.SourceFilename); }
+            // Built from the source directory and name this copy reads, which the five-argument
+            // constructor may set apart from the header's.
+            get { return Path.Combine(sourceDirectory, sourceFilename); }
         }
         internal string DestinationFilenameFullPath
         {

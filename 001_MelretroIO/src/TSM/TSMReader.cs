@@ -135,7 +135,7 @@ namespace Melretro.IO.TSM
                             int bytesRead;
                             if (rangeQueue == null) //No special file ranges defined
                             {
-                                bytesRead = sourceStream.Read(bufferWrapper.Buffer, 0, FileReadBufferSize);
+                                bytesRead = ReadBlock(sourceStream, bufferWrapper.Buffer, FileReadBufferSize);
                                 ThreadMonitor.TotalBytesRead += bytesRead;
 
                                 if (EnqueueBuffer(bufferWrapper, bytesRead))
@@ -195,6 +195,7 @@ namespace Melretro.IO.TSM
             try
             {
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new FileHeaderBinder();
                 FileHeader = (FileHeader)bf.Deserialize(tsmReadStream);
             }
             catch (Exception e)
