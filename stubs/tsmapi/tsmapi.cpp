@@ -1,6 +1,6 @@
 // tsmapi.cpp - a stand-in for the IBM TSM client API library tsmapi64.dll and the TSM server behind it,
 // for running and testing this project without a TSM server. Built into libtsmapi64.so, which Mono loads
-// for DllImport("tsmapi64.dll"). Written from the C# callers' side only (001_MelretroIO/src/TSM): every
+// for DllImport("tsmapi64.dll"). Written from the C# callers' side only (Melretro.IO/TSM): every
 // struct mirrors its C# declaration as Mono marshals it (sequential, Pack 8, UTF-16 in CharSet.Unicode).
 // The server's data lives in the folder $TSM_STUB_DIR: "nodes" (lines "NODENAME password"), "index"
 // (filespaces and objects, one per line, rewritten on each change) and data/<object id> (object bytes).
