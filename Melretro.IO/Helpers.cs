@@ -71,15 +71,15 @@ namespace Melretro.IO
             List<string> filesInDirectoryList = new List<string>();
 
             DirectoryInfo di = new DirectoryInfo(directoryPath);
-            FileInfo[] znaRestoreFileInfoArray = di.GetFiles();
+            FileInfo[] fileInfoArray = di.GetFiles();
 
-            foreach (FileInfo znaRestoreFileInfo in znaRestoreFileInfoArray)
+            foreach (FileInfo fileInfo in fileInfoArray)
             {
-                if (!(znaRestoreFileInfo.Exists))
+                if (!(fileInfo.Exists))
                 {
                     continue;
                 }
-                filesInDirectoryList.Add(znaRestoreFileInfo.Name);
+                filesInDirectoryList.Add(fileInfo.Name);
             }
 
             return filesInDirectoryList;
@@ -101,8 +101,8 @@ namespace Melretro.IO
         {
             if (storageSession.StorageType == StorageDevice.Disk)
             {
-                FileInfo zaFileInfo = new FileInfo(sourceFullPath);
-                zaFileInfo.CopyTo(destinationFullPath);
+                FileInfo sourceFileInfo = new FileInfo(sourceFullPath);
+                sourceFileInfo.CopyTo(destinationFullPath);
             }
             else if (storageSession.StorageType == StorageDevice.TSM)
             {

@@ -22,8 +22,8 @@ namespace Melretro.IO
         }
         
         public virtual void SimpleFileCopy(string sourceFullPath, string destinationFullPath, int fileCopierBufferSize) {
-            FileInfo zaFileInfo = new FileInfo(sourceFullPath);
-            zaFileInfo.CopyTo(destinationFullPath);
+            FileInfo sourceFileInfo = new FileInfo(sourceFullPath);
+            sourceFileInfo.CopyTo(destinationFullPath);
         }
 
         public virtual List<string> GetSubdirectories(string directoryPath) {

@@ -93,7 +93,7 @@ namespace Melretro.IO.TSM
             return directories.Count > 0;
         }
 
-        public static bool ArchiveObjectExits(TsmSession tsmSession, string fileFullPath)
+        public static bool ArchiveObjectExists(TsmSession tsmSession, string fileFullPath)
         {
             return GetArchiveObjects(tsmSession, fileFullPath).Count > 0;
         }

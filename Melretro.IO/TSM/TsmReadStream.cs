@@ -110,13 +110,13 @@ namespace Melretro.IO.TSM
                 tsmReadBufferBytesRemaining = tsmReadBufferLength - tsmReadBufferPosition;
                 firstBlockRead = true;
             }
-            catch (TsmObjectNotFoundException moriginalException)
+            catch (TsmObjectNotFoundException originalException)
             {
                 // The exception is translated only when no object id was recorded; otherwise the
                 // original exception is rethrown unchanged.
                 if (tsmSession.TsmConfigOptions[TSMOption.Id] == null)
                 {
-                    throw new TsmGetObjectException(moriginalException.Data["TSMMessage"] as string);
+                    throw new TsmGetObjectException(originalException.Data["TSMMessage"] as string);
                 }
                 throw;
             }
@@ -263,9 +263,9 @@ namespace Melretro.IO.TSM
                             NativeWrappers.EndGetObject(TsmSession.TsmSessionHandle);
                             NativeWrappers.EndGetData(TsmSession.TsmSessionHandle);
                         }
-                        catch (Exception mcloseException)
+                        catch (Exception closeException)
                         {
-                            Console.WriteLine(string.Format("Could not close TsmReadStream because of: " + mcloseException.Message));
+                            Console.WriteLine(string.Format("Could not close TsmReadStream because of: " + closeException.Message));
                         }
                         finally
                         {

@@ -145,9 +145,9 @@ namespace Melretro.IO.TSM
                                 NativeWrappers.EndTransaction(TsmSession.TsmSessionHandle, TsmOperation.Commit);
                             }
                         }
-                        catch (Exception mcloseException)
+                        catch (Exception closeException)
                         {
-                            Console.WriteLine(string.Format("Could not close TsmWriteStream because of: " + mcloseException.Message));
+                            Console.WriteLine(string.Format("Could not close TsmWriteStream because of: " + closeException.Message));
                             throw;
                         }
                     }

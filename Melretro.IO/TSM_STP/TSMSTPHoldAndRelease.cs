@@ -21,7 +21,7 @@ namespace Melretro.IO.TSM_STP
         }
         public void ExecuteOperation()
         {
-            if (ExitArchiveObj())
+            if (ArchiveObjectExists())
             {
                 // The hold call takes a list of object IDs, so the single ID is wrapped in a
                 // one-element array.
@@ -32,9 +32,9 @@ namespace Melretro.IO.TSM_STP
                         TsmHoldAndRelease hold = new TsmHoldAndRelease(_session, arrayObjId, _eventType);
                         hold.RunHoldOrRelease();
                     }
-                    catch ( STPException tsmOp)
+                    catch ( STPException stpException)
                     {
-                        throw new STPException(tsmOp.Message);
+                        throw new STPException(stpException.Message);
                     }
             }
             else
@@ -47,9 +47,9 @@ namespace Melretro.IO.TSM_STP
         {
             
         }
-        private bool ExitArchiveObj()
+        private bool ArchiveObjectExists()
         {
-            return TsmHelper.ArchiveObjectExits(_session, _pathArchiveObj);
+            return TsmHelper.ArchiveObjectExists(_session, _pathArchiveObj);
         }
     }
 }

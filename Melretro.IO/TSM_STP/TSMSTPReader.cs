@@ -36,13 +36,13 @@ namespace Melretro.IO.TSM_STP
         /// </summary>
         public byte [] GetStream()
         {
-            MemoryStream rstream = new MemoryStream();
+            MemoryStream resultStream = new MemoryStream();
             try
             {
                 lock ( lockSave )
                 {
-                    TsmReadStream _tsmObjectReadStream = new TsmReadStream(_session, _sourceTivoliPath,_type);
-                    FileReaderSTP fileReaderObj = new FileReaderSTP(_tsmObjectReadStream, rstream, _bufferSize);
+                    TsmReadStream tsmObjectReadStream = new TsmReadStream(_session, _sourceTivoliPath,_type);
+                    FileReaderSTP fileReaderObj = new FileReaderSTP(tsmObjectReadStream, resultStream, _bufferSize);
                     // Reading is refused when the session is disposed or another thread holds its
                     // write lock.
                     if( !_session.isDisposed && !_session._sessionLock.IsWriteLockHeld)
@@ -56,13 +56,13 @@ namespace Melretro.IO.TSM_STP
                     }
                 }
                 // ToArray is taken before the finally block closes the memory stream.
-                return rstream.ToArray();
+                return resultStream.ToArray();
             }
-            catch (Exception novalid)
+            catch (Exception exception)
             {
                 // Every failure, including the disposed-session STPException, is wrapped again in
                 // a new STPException.
-                throw new STPException(novalid);
+                throw new STPException(exception);
             }
             finally
             {
@@ -71,7 +71,7 @@ namespace Melretro.IO.TSM_STP
                 _session.SessionInUse = false;
                 Finish();
                 _fileReader = null;
-                rstream.Close();
+                resultStream.Close();
             }
         }
         // Finish.only exectute when this operation end
