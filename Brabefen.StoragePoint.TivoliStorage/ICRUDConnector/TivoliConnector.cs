@@ -83,8 +83,7 @@ namespace Brabefen.StoragePoint.TivoliStorage.ICRUDConnector
 
         public static Stream Restore(TivoliRequest readerResource)
         {
-            // This initial stream is replaced by the restore result on both paths.
-            Stream result = new MemoryStream();
+            Stream result;
             TsmSession session;
 
             try
@@ -220,14 +219,13 @@ namespace Brabefen.StoragePoint.TivoliStorage.ICRUDConnector
 
         public static string GetSessionInformation(TivoliRequest request)
         {
-            Stream result = new MemoryStream();
             // This session is built with the last flag set to true and closed straight after
             // reading its details.
             TsmSession session = StorageSession.InitializeClientSession(request.UserName, request.Password, true);
             // The details dictionary is JSON serialized, then Base64 encoded for the caller.
-            string xmlConection = HelperFunctions.JsonSerializer<Dictionary<string, string>>(Helpers.GetSessionInformation(session));
+            string sessionInformationJson = HelperFunctions.JsonSerializer<Dictionary<string, string>>(Helpers.GetSessionInformation(session));
             session.Close();
-            return HelperFunctions.Base64Encode(xmlConection);
+            return HelperFunctions.Base64Encode(sessionInformationJson);
 
         }
 
@@ -244,7 +242,7 @@ namespace Brabefen.StoragePoint.TivoliStorage.ICRUDConnector
             }
             else
             {
-                result = TsmHelper.ArchiveObjectExits(session, fileExitsRequest.TivoliPath);
+                result = TsmHelper.ArchiveObjectExists(session, fileExitsRequest.TivoliPath);
             }
 
             return result;

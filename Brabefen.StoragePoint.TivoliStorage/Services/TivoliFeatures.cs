@@ -72,7 +72,6 @@ namespace Brabefen.StoragePoint.TivoliStorage.Services
         public bool FileExits(string credentials)
         {
             TivoliRequest tivoliRequest = HelperFunctions.JsonDeserialize<TivoliRequest>(HelperFunctions.Base64Decode(credentials));
-            bool isTrueFileExist;
 
             try
             {
@@ -82,8 +81,7 @@ namespace Brabefen.StoragePoint.TivoliStorage.Services
                     string.Format(TivoliRESTConstants.FILE_EXITS_REST_OPERATION,
                             tivoliRequest.ToString()));
 
-                    isTrueFileExist = TivoliConnector.FileExits(tivoliRequest);
-                    return isTrueFileExist;
+                    return TivoliConnector.FileExits(tivoliRequest);
                 }
             }
             catch (Exception ex)
