@@ -54,7 +54,7 @@ namespace Melretro.IO.TSM
             }
             if (apiVersion < 52200)
             {
-                throw new TsmVersionException("TSM library tsmapi.dll version is incompatible.");
+                throw new TsmVersionException(TSMConstants.TsmLibraryVersionMismatch);
             }
             // copy information
             appApiVersion = version;
@@ -132,7 +132,7 @@ namespace Melretro.IO.TSM
             {
                 tsmInitIn.stVersion = NativeMethods.InitExInVersion;
                 tsmInitIn.apiVersionExP = gcHandle.AddrOfPinnedObject();
-                tsmInitIn.applicationTypeP = "Backup";
+                tsmInitIn.applicationTypeP = TSMConstants.ApplicationType;
                 tsmInitIn.useUnicode = NativeMethods.TsmMultiThread;
                 tsmInitIn.bEncryptKeyEnabled = NativeMethods.TsmSingleThread;
                 tsmInitIn.useTsmBuffers = NativeMethods.TsmSingleThread;
@@ -260,7 +260,7 @@ namespace Melretro.IO.TSM
 
             ObjectName objName = new ObjectName
                                      {
-                                         fs = "MelretroSPbackup",
+                                         fs = TSMConstants.FilespaceName,
                                          hl = high,
                                          ll = low,
                                          objType = tsmObjectType,

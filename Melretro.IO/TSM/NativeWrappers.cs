@@ -27,7 +27,7 @@ namespace Melretro.IO.TSM
             {
                 // The DLL failure is turned into a session query exception so callers need to
                 // handle only the library's own exception types.
-                throw new TsmQuerySessionException("TSM library tsmapi.dll not found.");
+                throw new TsmQuerySessionException(TSMConstants.TsmLibraryNotFound);
             }
         }
 
@@ -137,7 +137,7 @@ namespace Melretro.IO.TSM
             var tsmReturnCode = NativeMethods.TsmRegisterFilespace((uint)sessionHandle, ref filespaceData);
             // Code 2062 is accepted as success alongside 0, so registering a filespace that is
             // already there does not stop a run from repeating the registration.
-            if (tsmReturnCode != 0 && tsmReturnCode != 2062)
+            if (tsmReturnCode != 0 && tsmReturnCode != NativeMethods.TsmRcFilespaceAlreadyRegistered)
             {
                 string errorMessage = NativeUtilities.GetErrorMessageKill(tsmReturnCode, (uint)sessionHandle);
                 throw new TsmFilespaceRegistrationException(errorMessage);
@@ -360,7 +360,7 @@ namespace Melretro.IO.TSM
 
             // Code 2 is tolerated only in this pointer overload, so a query that matches nothing
             // reaches GetNextQueryObject instead of throwing; the ref overload below throws on it.
-            if (tsmReturnCode != 0 && tsmReturnCode != 2)
+            if (tsmReturnCode != 0 && tsmReturnCode != (short)DSMRC.DSM_RC_NO_MATCH)
             {
                 var errorMessage = NativeUtilities.GetErrorMessageNoKill(tsmReturnCode, (uint)sessionHandle);
                 throw new TsmBeginQueryException(errorMessage);
@@ -431,7 +431,7 @@ namespace Melretro.IO.TSM
             var tsmReturnCode = NativeMethods.TsmGetNextQueryObj((uint)sessionHandle, ref dataBlock);
             // 0, 2200, 121 and 2 are the codes a caller must handle; any other code throws, and
             // the session is torn down with the message.
-            if (tsmReturnCode != 0 && tsmReturnCode != 2200 && tsmReturnCode != 121 && tsmReturnCode != 2)
+            if (tsmReturnCode != 0 && tsmReturnCode != (short)DSMRC.DSM_RC_QUERY_MORE_DATA && tsmReturnCode != (short)DSMRC.DSM_RC_MORE_DATA && tsmReturnCode != (short)DSMRC.DSM_RC_NO_MATCH)
             {
                 var errorMessage = NativeUtilities.GetErrorMessageKill(tsmReturnCode, (uint)sessionHandle);
                 throw new TsmGetNextQueryObjectException(errorMessage);
@@ -512,7 +512,7 @@ namespace Melretro.IO.TSM
 
             // Code 2 is reported as its own exception type so callers can treat a missing object
             // id apart from a transfer error; the native text goes in Data["TSMMessage"].
-            if (tsmReturnCode == 2)
+            if (tsmReturnCode == (short)DSMRC.DSM_RC_NO_MATCH)
             {
                 TsmObjectNotFoundException exception = new TsmObjectNotFoundException("No backup found with specified tsmid.");
 
@@ -525,7 +525,7 @@ namespace Melretro.IO.TSM
 
             // Both 121 and 2200 count as success here; with 2200 the caller must keep calling
             // GetData until the remaining inline data is read.
-            if (tsmReturnCode != 121 && tsmReturnCode != 2200 && tsmReturnCode != 0)
+            if (tsmReturnCode != (short)DSMRC.DSM_RC_MORE_DATA && tsmReturnCode != (short)DSMRC.DSM_RC_QUERY_MORE_DATA && tsmReturnCode != 0)
             {
                 var errorMessage = NativeUtilities.GetErrorMessageKill(tsmReturnCode, (uint)sessionHandle);
                 throw new TsmGetObjectException(errorMessage);
@@ -566,7 +566,7 @@ namespace Melretro.IO.TSM
             var tsmReturnCode = NativeMethods.TsmGetData((uint)sessionHandle, ref dataBlock);
             // GetData follows the same codes as GetObject: loop while it returns 2200 and stop at
             // 121.
-            if (tsmReturnCode != 0 && tsmReturnCode != 2200 && tsmReturnCode != 121)
+            if (tsmReturnCode != 0 && tsmReturnCode != (short)DSMRC.DSM_RC_QUERY_MORE_DATA && tsmReturnCode != (short)DSMRC.DSM_RC_MORE_DATA)
             {
                 var errorMessage = NativeUtilities.GetErrorMessageKill(tsmReturnCode, (uint)sessionHandle);
                 throw new TsmGetDataException(errorMessage);

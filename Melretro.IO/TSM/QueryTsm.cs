@@ -36,7 +36,7 @@ namespace Melretro.IO.TSM
             var queryBackupData = new QueryBackupData();
 
             ObjectName objName = new ObjectName();
-            objName.fs = "MelretroSPbackup";
+            objName.fs = TSMConstants.FilespaceName;
             objName.hl = high;
             objName.ll = low;
             objName.objType = tsmObjectType;
@@ -46,7 +46,7 @@ namespace Melretro.IO.TSM
             // structure to free.
             Marshal.StructureToPtr(objName, pObjName, false); // delete memory marked as false
 
-            queryBackupData.stVersion = 2;
+            queryBackupData.stVersion = NativeMethods.QueryBackupDataVersion;
             queryBackupData.objName = pObjName;
             queryBackupData.owner = null;
             // State 1 is asked for so inactive versions are found as well; then the id returned is
@@ -65,8 +65,8 @@ namespace Melretro.IO.TSM
                 throw;
             }
 
-            var objQueryResponseData = new QryRespBackupData { stVersion = 5 };
-            var datablk = new DataBlk { stVersion = 2 };
+            var objQueryResponseData = new QryRespBackupData { stVersion = NativeMethods.QryRespBackupDataVersion };
+            var datablk = new DataBlk { stVersion = NativeMethods.DataBlockVersion };
             int respBackupDataSize = Marshal.SizeOf(typeof(QryRespBackupData));
             datablk.bufferLen = (uint)respBackupDataSize;
             var pRespBuff = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(QryRespBackupData)));            
@@ -121,13 +121,13 @@ namespace Melretro.IO.TSM
 
             var objName = new ObjectName();
             objName.objType = objectType;
-            objName.fs = "MelretroSPbackup";
+            objName.fs = TSMConstants.FilespaceName;
             objName.hl = highlevel;
             objName.ll = lowlevel;
 
             // Version 2 of the query struct and version 5 of the backup response struct must agree
             // with the layouts declared for these types.
-            var queryBackupData = new QueryBackupData { stVersion = 2, objState = (byte)1 };
+            var queryBackupData = new QueryBackupData { stVersion = NativeMethods.QueryBackupDataVersion, objState = (byte)1 };
             //build queryBackupData struct                                       
 
             IntPtr objPointer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(ObjectName)));
@@ -197,7 +197,7 @@ namespace Melretro.IO.TSM
             Marshal.StructureToPtr(queryResponseDataObject, ptrQueryResponseBuffer, false);
 
             //create datablock struct (output depend on queryType)
-            var datablk = new DataBlk { stVersion = 2 };
+            var datablk = new DataBlk { stVersion = NativeMethods.DataBlockVersion };
             datablk.bufferLen = (uint)Marshal.SizeOf(queryResponseDataType); //set buffer length (struct lenght)                
             datablk.bufferPtr = ptrQueryResponseBuffer;
 
@@ -233,11 +233,11 @@ namespace Melretro.IO.TSM
             switch (queryType)
             {
                 case QueryType.Backup:
-                    return new QryRespBackupData { stVersion = 5 };
+                    return new QryRespBackupData { stVersion = NativeMethods.QryRespBackupDataVersion };
                 case QueryType.Archive:
                     return new QryRespArchiveData { stVersion = 3 };
                 case QueryType.Filespace:
-                    return new QueryResponseFilespaceData { stVersion = 4 };
+                    return new QueryResponseFilespaceData { stVersion = NativeMethods.QueryResponseFilespaceDataVersion };
                 // Any other query type returns null, and Marshal.SizeOf then throws in
                 // PerformQuery before any native buffer is allocated.
                 default:

@@ -234,18 +234,18 @@ namespace Melretro.IO.TSM
             // these helpers; capacity and occupancy are reported as 0.
             var filespaceData = new RegFSData
             {
-                stVersion = 1,
-                fsName = "MelretroSPbackup",
-                fsType = "MelretroSPbackupFilespace",
+                stVersion = NativeMethods.RegisterFilespaceDataVersion,
+                fsName = TSMConstants.FilespaceName,
+                fsType = TSMConstants.FilespaceType,
                 capacity = { hi = 0, lo = 0 },
                 occupancy = { hi = 0, lo = 0 },
                 fsAttr =
                 {
                     dosFSAttr =
                     {
-                        fsInfoLength = (ushort)"MelretroSPbackup".Length,
-                        fsInfo = "MelretroSPbackup",
-                        driveLetter = 'C'
+                        fsInfoLength = (ushort)TSMConstants.FilespaceName.Length,
+                        fsInfo = TSMConstants.FilespaceName,
+                        driveLetter = TSMConstants.FilespaceDriveLetter
                     }
                 }
             };
@@ -295,7 +295,7 @@ namespace Melretro.IO.TSM
                 }
 
                 //Now wait a while to give a little bit more time to TSM to stabilize from the previous operation, and then reset the session
-                Thread.Sleep(2000 * attempts);
+                Thread.Sleep(Constants.TSMAttemptSleep * attempts);
 
                 // A failed reset is only logged, so the next attempt runs on whatever state the
                 // session is left in.

@@ -37,13 +37,12 @@ namespace Melretro.IO.TSM
         private TsmReadStream(TsmSession tsmSession, string sourceDirectory, string sourceFilename, Melretro.IO.TSM.GetType getType)
             : base(tsmSession)
         {
-            // Looks up the stored object by directory and file name; the trailing 1 is
-            // passed straight to the query and not interpreted here.
+            // Looks up the stored object by directory and file name.
             Struct64 objectId;
             if (getType == Melretro.IO.TSM.GetType.Archive)
                 Helpers.GetArchiveObjectId(tsmSession, Path.Combine(sourceDirectory, sourceFilename), out objectId);
             else
-                objectId = QueryTsm.GetObjectID(tsmSession.TsmSessionHandle, sourceDirectory, sourceFilename, 1);
+                objectId = QueryTsm.GetObjectID(tsmSession.TsmSessionHandle, sourceDirectory, sourceFilename, (byte)TsmObjectType.File);
             // Joins the two 32-bit halves into one 64-bit id, hi in the upper bits: hi=1, lo=2
             // gives 4294967298.
             ulong objectIdUint64 = objectId.hi;
@@ -69,7 +68,7 @@ namespace Melretro.IO.TSM
                                                        System.Runtime.InteropServices.GCHandleType.Pinned);
                 try
                 {
-                    getList.stVersion = 2;
+                    getList.stVersion = NativeMethods.GetListVersion;
                     getList.numObjId  = 1;
                     getList.objId     = objIdListChunk.AddrOfPinnedObject();
                     getList.partialObjData = IntPtr.Zero;
@@ -97,7 +96,7 @@ namespace Melretro.IO.TSM
             bool firstBlockRead = false;
             try
             {
-                tsmReadDataBlock.stVersion = 2;
+                tsmReadDataBlock.stVersion = NativeMethods.DataBlockVersion;
                 tsmReadDataBlock.bufferLen = TSM_READ_BUFFER_SIZE;
                 tsmReadDataBlock.bufferPtr = ((MemorySegment)tsmReadBuffer).Ptr;
 

@@ -39,8 +39,7 @@ namespace Melretro.IO.TSM
             NativeWrappers.BeginTransaction(tsmSession.TsmSessionHandle);
             try
             {
-                // The trailing 1 is passed through to CreateObjectName as it stands.
-                ObjectName objectName = NativeUtilities.CreateObjectName(tsmSession.TsmSessionHandle, destinationDirectory, destinationFilename,1);//1 == bkup file type otherwise
+                ObjectName objectName = NativeUtilities.CreateObjectName(tsmSession.TsmSessionHandle, destinationDirectory, destinationFilename, (byte)TsmObjectType.File);
                 ObjectAttributes objectAttributes = NativeUtilities.CreateObjectAttributes(tsmSession.TsmConfigOptions, Path.Combine(destinationDirectory, destinationFilename), fileLengthEstimate, isCompressed);
 
                 // Opens the object; later Write calls stream into it until Dispose.
@@ -77,7 +76,7 @@ namespace Melretro.IO.TSM
             using (PinnedMemorySegment pin = new PinnedMemorySegment(buffer))
             {
                 DataBlk dataBlock = new DataBlk();
-                dataBlock.stVersion = 2;
+                dataBlock.stVersion = NativeMethods.DataBlockVersion;
                 dataBlock.bufferLen = (uint)localCount;
                 dataBlock.bufferPtr = ((MemorySegment)pin).Ptr;
                 dataBlock.numBytes = (uint)localCount;
