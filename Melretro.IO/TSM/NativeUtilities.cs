@@ -237,7 +237,7 @@ namespace Melretro.IO.TSM
         {
             // Each part is taken as is. An out-of-range part, such as month 0, makes the DateTime
             // constructor throw.
-            return new DateTime(Convert.ToInt32(tsmDate.year), Convert.ToInt32(tsmDate.month), Convert.ToInt32(tsmDate.day), Convert.ToInt32(tsmDate.hour), Convert.ToInt32(tsmDate.minute), Convert.ToInt32(tsmDate.second));
+            return new DateTime(tsmDate.year, tsmDate.month, tsmDate.day, tsmDate.hour, tsmDate.minute, tsmDate.second);
         }
 
         /// <summary>

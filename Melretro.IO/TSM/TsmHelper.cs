@@ -49,8 +49,7 @@ namespace Melretro.IO.TSM
 
             foreach (var dir in response)
             {
-                var item = dir;
-                directories.Add(new TsmDirectoryInfo(item.objId, item.objName.hl, item.objName.ll));
+                directories.Add(new TsmDirectoryInfo(dir.objId, dir.objName.hl, dir.objName.ll));
             }
 
             return directories;
@@ -62,10 +61,9 @@ namespace Melretro.IO.TSM
 
             var response = QueryTsm.GetTsmMetadata(tsmSession.TsmSessionHandle, (byte)TsmObjectType.File, directoryPath, Path.DirectorySeparatorChar + "*");
 
-            foreach (var dir in response)
+            foreach (var file in response)
             {
-                var item = dir;
-                files.Add(new TsmFileInfo(item.objId, item.objName.hl, item.objName.ll));
+                files.Add(new TsmFileInfo(file.objId, file.objName.hl, file.objName.ll));
             }
 
             return files;

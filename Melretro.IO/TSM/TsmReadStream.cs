@@ -264,7 +264,7 @@ namespace Melretro.IO.TSM
                         }
                         catch (Exception closeException)
                         {
-                            Console.WriteLine(string.Format("Could not close TsmReadStream because of: " + closeException.Message));
+                            Console.WriteLine("Could not close TsmReadStream because of: " + closeException.Message);
                         }
                         finally
                         {

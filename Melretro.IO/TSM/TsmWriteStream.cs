@@ -70,20 +70,18 @@ namespace Melretro.IO.TSM
         /// </summary>
         public override void Write(byte[] buffer, int offset, int count)
         {
-            int localCount = count;
-
             // Pinned only for the length of the synchronous SendData call.
             using (PinnedMemorySegment pin = new PinnedMemorySegment(buffer))
             {
                 DataBlk dataBlock = new DataBlk();
                 dataBlock.stVersion = NativeMethods.DataBlockVersion;
-                dataBlock.bufferLen = (uint)localCount;
+                dataBlock.bufferLen = (uint)count;
                 dataBlock.bufferPtr = ((MemorySegment)pin).Ptr;
-                dataBlock.numBytes = (uint)localCount;
-                dataBlock.numBytesCompressed = (uint)localCount;
+                dataBlock.numBytes = (uint)count;
+                dataBlock.numBytesCompressed = (uint)count;
 
                 NativeWrappers.SendData(TsmSession.TsmSessionHandle, ref dataBlock);
-                bytesWritten += localCount;
+                bytesWritten += count;
             }
         }
 
@@ -146,7 +144,7 @@ namespace Melretro.IO.TSM
                         }
                         catch (Exception closeException)
                         {
-                            Console.WriteLine(string.Format("Could not close TsmWriteStream because of: " + closeException.Message));
+                            Console.WriteLine("Could not close TsmWriteStream because of: " + closeException.Message);
                             throw;
                         }
                     }
