@@ -72,7 +72,7 @@ namespace Melretro.IO.Cloud
 
          if (WaitForDestinationFileClose)
          {
-            if (ThreadMonitor.WriterFileIsClosed.WaitOne(TimeSpan.FromSeconds(30)))
+            if (ThreadMonitor.WriterFileIsClosed.WaitOne(TimeSpan.FromSeconds(DestinationFileCloseWaitSeconds)))
             {
                ThreadMonitor.WriterFileIsClosed.Reset();
                CheckForBackgroundThreadExceptions();

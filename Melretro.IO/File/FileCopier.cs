@@ -54,7 +54,7 @@ namespace Melretro.IO.File
             {
                 // Waits at most 30 seconds. The event is reset so the next copy waits on its own
                 // close.
-                if (ThreadMonitor.WriterFileIsClosed.WaitOne(TimeSpan.FromSeconds(30)))
+                if (ThreadMonitor.WriterFileIsClosed.WaitOne(TimeSpan.FromSeconds(DestinationFileCloseWaitSeconds)))
                 {
                     ThreadMonitor.WriterFileIsClosed.Reset();
                     

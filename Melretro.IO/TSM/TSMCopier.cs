@@ -72,7 +72,7 @@ namespace Melretro.IO.TSM
             {
                 // wait 30 seconds for the destination file to be closed
                 // if the event was signaled, reset it for the writer and check for exceptions
-                if (ThreadMonitor.WriterFileIsClosed.WaitOne(TimeSpan.FromSeconds(30)))
+                if (ThreadMonitor.WriterFileIsClosed.WaitOne(TimeSpan.FromSeconds(DestinationFileCloseWaitSeconds)))
                 {
                     ThreadMonitor.WriterFileIsClosed.Reset();
                     CheckForBackgroundThreadExceptions();

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using TSMApiWrap;
 
 namespace Melretro.IO.TSM
 {
