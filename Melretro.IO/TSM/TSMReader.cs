@@ -33,7 +33,6 @@ namespace Melretro.IO.TSM
         {
             #region Initialization
             ThreadMonitor.FileCopierResettable = true;
-            Path.Combine(sourceDirectory, sourceFilename);
             #endregion
 
             try
