@@ -17,7 +17,7 @@ namespace Melretro.IO.TSM
         /// <param name="libApiVersion">Where to store the version of the TSM API.</param>
         internal static void QueryAPIVersionEx(ref TsmApiVersion libApiVersion)
         {
-            // The first call into the native library happens here, so a missing tsmapi.dll
+            // The first call into the native library happens here, so a missing tsmapi64.dll
             // surfaces as DllNotFoundException rather than as a return code.
             try
             {

@@ -7,7 +7,7 @@ using Melretro.SQLsafe.Shared;
 namespace Melretro.IO.TSM
 {
     /// <summary>
-    /// Represents a native TSM session from the Tivoli Windows API library, tsmapiw.dll.  This type guarantees
+    /// Represents a native TSM session from the Tivoli Windows API library, tsmapi64.dll.  This type guarantees
     /// that all constructed handles will be eventually cleaned up, no matter what happens in the outside world.
     /// </summary>
     public sealed class TsmSessionHandle : SafeHandle
