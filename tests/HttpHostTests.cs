@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The jobs over HTTP, through the hosts the start opens.
+    /// The REST operations over HTTP, through the hosts the start opens.
     /// </summary>
     [Collection("TSM")]
     public class HttpHostTests

@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The rules, branches and error paths the jobs rest on.
+    /// The rules, branches and error paths the operations rest on.
     /// </summary>
     [Collection("TSM")]
     public class RuleTests

@@ -12,7 +12,7 @@ namespace Tests
     /// The library calls a caller makes: disk and TSM storage sessions, and the options file.
     /// </summary>
     [Collection("TSM")]
-    public class LibraryJobTests
+    public class LibraryTests
     {
         static string TempDirectory()
         {

@@ -9,10 +9,10 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The REST jobs, called on the service classes with credentials as a client sends them.
+    /// The REST operations, called on the service classes with credentials as a client sends them.
     /// </summary>
     [Collection("TSM")]
-    public class RestJobTests
+    public class RestOperationTests
     {
         readonly TivoliCRUD crud = new TivoliCRUD();
         readonly TivoliFeatures features = new TivoliFeatures();
